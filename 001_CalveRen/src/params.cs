@@ -3,7 +3,7 @@ namespace CalveRen
     using System.Collections.Generic;
 
     using ZalriNix;
-    using CalveRen.Forms.Bubble;
+    using global::CalveRen.Forms;
 
 //////////////////////////////
     //////////////////////////////

@@ -59,6 +59,10 @@ namespace ZalriNix
             RevisionStorageLocation = RevisionStorageLocation.Library;
             UpdateRevisionsOnStartup = false;
             UpdateRevisionsOnStartupDelay = WatchItemInheritedOptions.UpdateRevisionsDelayType.None;
+            RevisionHiddenAndSystemFiles = false;
+            BlackoutDay = BlackOutDay.None;
+            BlackoutTime = "00:00";
+            BlackoutDuration = 0;
             Protected = false;
         }
     }

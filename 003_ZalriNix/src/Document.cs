@@ -6,10 +6,7 @@ using System.ComponentModel.Design;
 using System.IO;
 using System.Windows.Forms;
 using System.Threading;
-using CyroRen.ErrorTracking;
 using ZalriNix.Forms;
-using CyroRen.WELRINORPropertyGrid.Property_Utilities;
-using CyroRen.WELRINORPropertyGrid.Generic_Properties;
 
 namespace ZalriNix
 {
@@ -206,7 +203,7 @@ namespace ZalriNix
 
 		internal void MountPluginOptions(Plugin plugin, CoreInheritedOptions fallback)
 		{
-			if(plugin != null && ((plugin.PluginLevel & Plugin.PluginLevels.DocumentOptions) != 0))
+			if(plugin != null && ((plugin.PluginLevel & PluginLevel.Document) != 0))
 			{
 				PluginOptions options = plugin.CreateOptions(fallback, this);
 				if(options != null)
@@ -218,7 +215,7 @@ namespace ZalriNix
 
         internal void UnmountPluginOptions(Plugin plugin)
         {
-            if (plugin != null && ((plugin.PluginLevel & Plugin.PluginLevels.DocumentOptions) != 0))
+            if (plugin != null && ((plugin.PluginLevel & PluginLevel.Document) != 0))
             {
                 System.Type pluginOptionsType = plugin.GetOptionsType();
                 if (pluginOptionsType != null)
@@ -333,7 +330,7 @@ namespace ZalriNix
 			string location = Path.Combine(rootLocation,watchContainerPath);
 			// The info file mirrors the source's path relative to the watch root; e.g. watch C:\w
 			// and source C:\w\a\b.txt give a\b.txt.DocumentInfo under the watch container.
-			string forbiddenOriginalRootPath = sourceFullFilename.Substring(subfolder.GetWatchItem().WatchPath.Length).Trim("\\".ToCharArray());
+			string forbiddenOriginalRootPath = sourceFullFilename.Substring(subfolder.GetWatchItem().WatchPath.Length).Trim(Path.DirectorySeparatorChar);
 			string documentInfoFile = forbiddenOriginalRootPath + ".DocumentInfo";
 			string path = Path.Combine(location,documentInfoFile);
             return path;

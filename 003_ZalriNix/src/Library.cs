@@ -11,7 +11,7 @@ namespace ZalriNix
 	/// A backup library: its name, description and auto-watch list live in Location\Library.Info,
 	/// and each subfolder holding a Watch.Info file is one of its watch items.
 	/// </summary>
-	public class Library : LibraryInheritedOptions
+	public class Library : LibraryInheritedOptions, IComparable<Library>
     {
         /// <summary>
         /// The names of these values are what gets written to the AutoWatches setting, so renaming
@@ -28,6 +28,7 @@ namespace ZalriNix
         #region Private member variables
         LibraryManager  mParent = null;
         bool            mRegistered = false;
+        bool            mMounted = false;
 		string          mLocation = "";
 		string          mName = "";
 		string          mDescription = "";
@@ -42,6 +43,16 @@ namespace ZalriNix
         public bool Registered
         {
             get { return mRegistered; }
+        }
+
+        /// <summary>
+        /// True while the library's folder and Library.Info are there to use.
+        /// </summary>
+        [System.ComponentModel.Browsable( false )]
+        public bool Mounted
+        {
+            get { return mMounted; }
+            set { mMounted = value; }
         }
 
 		[System.ComponentModel.Category( "Library" )]
@@ -103,6 +114,15 @@ namespace ZalriNix
         public LibraryManager GetLibraryManager()
         {
             return mParent;
+        }
+
+        /// <summary>
+        /// Libraries are ordered by location, ignoring case, as the manager identifies them; the
+        /// name can change while a library is in use.
+        /// </summary>
+        public int CompareTo( Library other )
+        {
+            return String.Compare( mLocation, other.mLocation, true );
         }
 
         #endregion
@@ -167,7 +187,7 @@ namespace ZalriNix
             {
                 // Options are only mounted for plugins that work at object level; the same plugin
                 // is then passed down to every watch item.
-                if( ( plugin.PluginLevel & Plugin.PluginLevels.Object ) != 0 )
+                if( ( plugin.PluginLevel & PluginLevel.Library ) != 0 )
                 {
                     PluginOptions options = plugin.CreateOptions( fallback, this );
                     if( options != null )
@@ -186,7 +206,7 @@ namespace ZalriNix
         {
             if( plugin != null )
             {
-                if( ( plugin.PluginLevel & Plugin.PluginLevels.Object ) != 0 )
+                if( ( plugin.PluginLevel & PluginLevel.Library ) != 0 )
                 {
                     System.Type type = plugin.GetOptionsType();
                     if( type != null )

@@ -421,7 +421,7 @@ namespace ZalriNix
         {
             if (plugin != null)
             {
-                if ((plugin.PluginLevel & PluginLevel.PL_MANAGER) != 0)
+                if ((plugin.PluginLevel & PluginLevel.LibraryManager) != 0)
                 {
                     PluginOptions options = plugin.CreateOptions(null, this);
                     if (options != null)
@@ -439,7 +439,7 @@ namespace ZalriNix
         {
             if (plugin != null)
             {
-                if ((plugin.PluginLevel & PluginLevel.PL_MANAGER) != 0)
+                if ((plugin.PluginLevel & PluginLevel.LibraryManager) != 0)
                 {
                     Type optionType = plugin.GetOptionsType();
                     if (optionType != null)

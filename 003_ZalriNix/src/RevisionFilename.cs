@@ -155,6 +155,7 @@ namespace ZalriNix
             string libraryLocation = watchItemFullFilename;
             libraryLocation = libraryLocation.Replace(":", "");
             libraryLocation = libraryLocation.Replace(@"\", "~");
+            libraryLocation = libraryLocation.Replace(Path.DirectorySeparatorChar, '~');
             return libraryLocation;
         }
         /// <summary>
@@ -338,7 +339,7 @@ namespace ZalriNix
                     string subdirectory = folder.GetWatchItem().WatchPath;
                     // The folder's path relative to the watch path, e.g. watch D:\W with folder
                     // D:\W\sub gives "sub". This assumes FullPath starts with WatchPath.
-                    string subtree = folder.FullPath.Substring(subdirectory.Length).Trim(@"\".ToCharArray());
+                    string subtree = folder.FullPath.Substring(subdirectory.Length).Trim(Path.DirectorySeparatorChar);
                     location = Path.Combine(archiveRoot, libraryName);
                     if (subtree.Length > 0)
                     {

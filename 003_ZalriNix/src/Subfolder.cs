@@ -113,7 +113,7 @@ namespace ZalriNix
 					// For example, watch "C:\Docs" and full path "C:\Docs\A\B" give "A\B". Outside
 					// the watch, or when the case-insensitive prefix check fails, the relative
 					// path stays empty.
-					mRelativePath		= fullFilename.Substring( parentWatchItem.WatchPath.Length ).Trim("\\".ToCharArray());
+					mRelativePath		= fullFilename.Substring( parentWatchItem.WatchPath.Length ).Trim(Path.DirectorySeparatorChar);
 				}
 				
 				mPropertiesInfo		= GenerateSubFolderInfoFilename(this);
@@ -403,7 +403,7 @@ namespace ZalriNix
 
 			if (FullPath.StartsWith(GetWatchItem().WatchPath, StringComparison.CurrentCultureIgnoreCase))
 			{
-				string subfolderPath = FullPath.Substring(GetWatchItem().WatchPath.Length).Trim("\\".ToCharArray());
+				string subfolderPath = FullPath.Substring(GetWatchItem().WatchPath.Length).Trim(Path.DirectorySeparatorChar);
 				if (subfolderPath.Length > 0)
 					revisionLocationForSubFolder = Path.Combine(revisionLocationForSubFolder, subfolderPath);
 			}
@@ -421,7 +421,7 @@ namespace ZalriNix
 			string revisionLocation = Path.Combine(GetLibrary().Location, watchLocation);
 
 			//save sepcific folder settings
-			string subfolderPath = mFullPath.Substring(GetWatchItem().WatchPath.Length).Trim("\\".ToCharArray());
+			string subfolderPath = mFullPath.Substring(GetWatchItem().WatchPath.Length).Trim(Path.DirectorySeparatorChar);
 			if (subfolderPath.Length > 0)
 				revisionLocation = Path.Combine(revisionLocation, subfolderPath);
 
@@ -592,7 +592,7 @@ namespace ZalriNix
 			mFullPath = newFullPath;
 
 			//source path has been renamed
-			mRelativePath = newFullPath.Substring(GetWatchItem().WatchPath.Length).Trim("\\".ToCharArray());
+			mRelativePath = newFullPath.Substring(GetWatchItem().WatchPath.Length).Trim(Path.DirectorySeparatorChar);
 
 			//flag as unloaded - means that new stuff will get initialized the next time it gets touched
 			mLoaded = false;
@@ -625,7 +625,7 @@ namespace ZalriNix
 			// folder as its fallback. Only already loaded children are visited, and nothing is
 			// loaded here.
 			if (plugin != null &&
-					0 != (plugin.PluginLevel & Plugin.LEVEL_FOLDER))
+					0 != (plugin.PluginLevel & PluginLevel.WatchItem))
 			{
 				PluginOptions pluginOptions = plugin.CreateOptions(fallback, this);
 
@@ -645,7 +645,7 @@ namespace ZalriNix
 		internal void UnmountPluginOptions(Plugin plugin)
 		{
 			if (plugin != null &&
-					0 != (plugin.PluginLevel & Plugin.LEVEL_FOLDER))
+					0 != (plugin.PluginLevel & PluginLevel.WatchItem))
 			{
 				// Plug-in options are removed by their options type.
 				Type optionsType = plugin.GetOptionsType();
@@ -1026,12 +1026,12 @@ namespace ZalriNix
 				{
 					//make sure both are terminated with slashes
 					String sCheck = FullPath;
-					if (sCheck.EndsWith("\\") == false)
-						sCheck += "\\";
+					if (sCheck.EndsWith(Path.DirectorySeparatorChar.ToString()) == false)
+						sCheck += Path.DirectorySeparatorChar;
 
 					String test = path;
-					if (test.EndsWith("\\") == false)
-						test += "\\";
+					if (test.EndsWith(Path.DirectorySeparatorChar.ToString()) == false)
+						test += Path.DirectorySeparatorChar;
 
 					//see if the relative path starts with the returned path
 					if (test.StartsWith(sCheck, StringComparison.CurrentCultureIgnoreCase))
@@ -1042,7 +1042,7 @@ namespace ZalriNix
 						if( test.Length > sCheck.Length )
 						{
 							newFolder = test;
-							int index = test.IndexOf( "\\", sCheck.Length );
+							int index = test.IndexOf( Path.DirectorySeparatorChar, sCheck.Length );
 							if( index > 0 )
 								newFolder = newFolder.Remove(index);
 						}

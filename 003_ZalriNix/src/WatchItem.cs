@@ -274,7 +274,7 @@ namespace ZalriNix
 		{
 			if(plugin != null)
 			{
-				if((plugin.PluginLevel & PluginLevel.Watch) != 0)
+				if((plugin.PluginLevel & PluginLevel.WatchItem) != 0)
 				{
 					PluginOptions options = plugin.CreateOptions(fallback, this);
 					if(options != null)
@@ -290,7 +290,7 @@ namespace ZalriNix
 		{
 			if(plugin != null)
 			{
-				if((plugin.PluginLevel & PluginLevel.Watch) != 0)
+				if((plugin.PluginLevel & PluginLevel.WatchItem) != 0)
 				{
 					Type type = plugin.GetOptionsType();
 					if(type != null)
@@ -1433,7 +1433,7 @@ namespace ZalriNix
 
 			// Any path containing a ".Backups" segment is ignored, whatever its position in the
 			// tree.
-			if(directory.IndexOf("\\.Backups", StringComparison.CurrentCultureIgnoreCase) != -1)
+			if(directory.IndexOf(Path.DirectorySeparatorChar + ".Backups", StringComparison.CurrentCultureIgnoreCase) != -1)
 				return true;
 
 			// Skip the application's own data folders
@@ -1452,7 +1452,7 @@ namespace ZalriNix
 					// Ignore entries then match only whole folder names. With WatchPath "C:\Src"
 					// and directory "C:\Src\a\Temp\x", this gives "\a\Temp\x\", which contains
 					// "\Temp\" but not "\Tem\".
-					string cleanDirectory	= @"\" + directory.Substring(WatchPath.Length).Trim("\\".ToCharArray()) + @"\";
+					string cleanDirectory	= Path.DirectorySeparatorChar + directory.Substring(WatchPath.Length).Trim(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
 					foreach(string testFolder in igFolders)
 					{
@@ -1464,7 +1464,7 @@ namespace ZalriNix
 	
 						// The entry gets the same backslash wrapping as cleanDirectory. "Temp",
 						// "\Temp" and "Temp\" therefore all become "\Temp\".
-						string cleanTestFolder	= @"\" + cleanFolder.Trim("\\".ToCharArray()) + @"\";
+						string cleanTestFolder	= Path.DirectorySeparatorChar + cleanFolder.Trim(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
 						if(cleanDirectory.IndexOf(cleanTestFolder, StringComparison.CurrentCultureIgnoreCase) != -1)
 							return true;

@@ -57,6 +57,23 @@ namespace ZalriNix
     All = 0xFF
   }
 
+  /// <summary>
+  /// The day of a watch's blackout. The day names are spelled like DayOfWeek, because CheckBlackout
+  /// compares the names; None (the default) turns the blackout off and Daily applies every day.
+  /// </summary>
+  public enum BlackOutDay
+  {
+    None,
+    Sunday,
+    Monday,
+    Tuesday,
+    Wednesday,
+    Thursday,
+    Friday,
+    Saturday,
+    Daily
+  }
+
   public enum Compression
   {
     None,

@@ -188,7 +188,7 @@ namespace CalveRen.MainWatchForm
             this.Controls.Add(this.MainWatchListView);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "MainWatchItemListView";
-            this.ShowHint = CyroRen.DockState.DockBottom;
+            this.ShowHint = WeifenLuo.WinFormsUI.Docking.DockState.DockBottom;
             this.TabText = "Revision List";
             this.Text = "MainWatchItemListView";
             this.Load += new System.EventHandler(this.MainWatchItemListView_Load);

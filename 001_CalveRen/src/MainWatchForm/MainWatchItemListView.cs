@@ -8,7 +8,7 @@ using ZalriNix;
 
 namespace CalveRen.MainWatchForm
 {
-    public partial class MainWatchItemListView : CyroRen.DockContent
+    public partial class MainWatchItemListView : WeifenLuo.WinFormsUI.Docking.DockContent
     {
         #region Overrides
         protected override void Dispose(bool disposing)
@@ -55,7 +55,7 @@ namespace CalveRen.MainWatchForm
             }
             MainWatchListView.Items.Clear();
             MainWatchListView.Groups.Clear();
-            List<Document> documentList = Utilities.GetContainedDocuments(obj, false);
+            List<Document> documentList = ZalriNix.Utilities.GetContainedDocuments(obj, false);
             // Redraw is suspended while every contained document is added, then done once at
             // EndUpdate.
             MainWatchListView.BeginUpdate();
@@ -274,7 +274,7 @@ namespace CalveRen.MainWatchForm
         {
             foreach (ListViewItem watchItem in MainWatchListView.SelectedItems)
             {
-                Utilities.ProtectObject(watchItem.Tag);
+                ZalriNix.Utilities.ProtectObject(watchItem.Tag);
             }
         }
 
@@ -282,7 +282,7 @@ namespace CalveRen.MainWatchForm
         {
             foreach (ListViewItem watchItem in MainWatchListView.SelectedItems)
             {
-                Utilities.UnProtectObject(watchItem.Tag);
+                ZalriNix.Utilities.UnProtectObject(watchItem.Tag);
             }
         }
 
@@ -290,7 +290,7 @@ namespace CalveRen.MainWatchForm
         {
             foreach (ListViewItem watchItem in MainWatchListView.SelectedItems)
             {
-                Utilities.DeleteUnProtected(watchItem.Tag, false);
+                ZalriNix.Utilities.DeleteUnProtected(watchItem.Tag, false);
             }
         }
 

@@ -102,8 +102,8 @@ namespace CalveRen.MainWatchOptions
 			// persisted.
 			if (this.DialogResult == DialogResult.OK)
 			{
-				Utilities.SaveObject(mCoreOptions);
-				Utilities.UpdateObject(mCoreOptions);
+				ZalriNix.Utilities.SaveObject(mCoreOptions);
+				ZalriNix.Utilities.UpdateObject(mCoreOptions);
 			}
 		}
 

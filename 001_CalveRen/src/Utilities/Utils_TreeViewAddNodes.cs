@@ -71,7 +71,7 @@ namespace CalveRen.Utilities
             }
             
 
-            string[] fileBreakout = cleanFile.Split("\\".ToCharArray());
+            string[] fileBreakout = cleanFile.Split(Path.DirectorySeparatorChar);
             string serverSubDir = optionalRootFolder;
             int j = 0;
             foreach (string s in fileBreakout)

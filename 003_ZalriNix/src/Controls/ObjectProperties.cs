@@ -6,11 +6,9 @@ using System.ComponentModel.Design;
 using System.Windows.Forms;
 using System.Drawing;
 using ZalriNix;
-using ZalriNix.Commands;
 using ZalriNix.Forms;
 using CyroRen.WELRINORResponse;
 using CyroRen.Utils;
-using CyroRen.Controls;
 
 namespace ZalriNix.Controls
 {
@@ -219,7 +217,7 @@ namespace ZalriNix.Controls
 				{
 					OptionsPropertyGrid.Visible = true;
 					OptionsPluginRichTextBox.Visible = false;
-					IPluginOptions pluginOptions = mCoreOptions.GetPluginOptions( p.GetOptionsType() );
+					PluginOptions pluginOptions = mCoreOptions.GetPluginOptions( p.GetOptionsType() );
 					OptionsPropertyGrid.SelectedObject = pluginOptions;
 				}
 				else

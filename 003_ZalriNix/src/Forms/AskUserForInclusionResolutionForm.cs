@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Text;
 using CyroRen.WELRINORResponse;
 using CyroRen.Utils;
-using CyroRen.Controls;
 
 namespace ZalriNix.Forms
 {

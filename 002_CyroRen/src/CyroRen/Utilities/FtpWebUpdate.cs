@@ -67,7 +67,7 @@ namespace CyroRen.Utilities
         /// </summary>
         public string UpdatePathNew
         {
-            get { return MPath.PathCombine(System.Windows.Forms.Application.UserAppDataPath.Substring(0, System.Windows.Forms.Application.UserAppDataPath.LastIndexOf(@"\")), "Updates"); }
+            get { return MPath.PathCombine(Path.GetDirectoryName(System.Windows.Forms.Application.UserAppDataPath), "Updates"); }
         }
 
         /// <summary>

@@ -1,0 +1,8 @@
+using System;
+
+namespace Solvovex.Software.Networking
+{
+    public class FileDownloadCompletedEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using CyroRen.Utilities;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// Check for updates (FtpWebUpdater against the update server stand-in) and news (NewsForm.NewsCheck).
+	/// Each test serves its own update file name, since FtpWebUpdater keeps one update folder and cache.
+	/// </summary>
+	[Collection("Stub servers")]
+	public class UpdateTests : IDisposable
+	{
+		private StubServers mServers;
+		private string mServed;
+		private string mUpdatePath;
+
+		public UpdateTests(StubServers servers)
+		{
+			mServers = servers;
+			// FtpWebUpdate asks for http://updates.example/MUpdates/<Name>_updateInfo.txt.
+			mServed = Path.Combine(mServers.UpdateRoot, "MUpdates");
+			Directory.CreateDirectory(mServed);
+			mUpdatePath = FtpWebUpdater.UpdatePath.Replace('\\', Path.DirectorySeparatorChar);
+		}
+
+		public void Dispose()
+		{
+			foreach (Form form in new List<Form>(OpenForms()))
+			{
+				if (form is FtpWebUpdaterForm)
+					form.Close();
+			}
+		}
+
+		[Fact]
+		public void CheckForUpdates_DownloadsAndUnzipsTheServedUpdate()
+		{
+			string name = "UpdTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			ServeUpdate(name, "1.2.0", "Binary update", DateTime.UtcNow);
+
+			FtpWebUpdater.CheckForUpdates(new List<string> { name + ".dll" }, true);
+
+			FtpWebUpdaterForm form = DialogAnswerer.FindOpenForm<FtpWebUpdaterForm>();
+			Assert.NotNull(form);
+			ListViewItem item = FindItem(form, name);
+			Assert.Equal("1.2.0", item.SubItems[1].Text);
+			Assert.Equal("Binary update", item.SubItems[2].Text);
+			FtpWebUpdateFile file = (FtpWebUpdateFile)item.Tag;
+			Assert.Equal(FtpWebUpdateFile.UpdateStatus.UpdateAvailable, file.InfoStatus);
+
+			DialogAnswerer.FindButton(form, "&Download").PerformClick();
+
+			string extracted = Path.Combine(mUpdatePath, "FHRoot", name + ".dll");
+			Assert.True(File.Exists(extracted), extracted);
+			Assert.Equal("content of " + name, File.ReadAllText(extracted));
+			Assert.False(File.Exists(Path.Combine(mUpdatePath, "FHRoot", name + ".zip")));
+			Assert.Equal(FtpWebUpdateFile.UpdateStatus.ReadyToInstall, file.InfoStatus);
+			Assert.Equal("Ready to install", item.SubItems[3].Text);
+			form.Close();
+		}
+
+		[Fact]
+		public void CheckForUpdates_InfoOlderThanTheCacheIsNotDownloadedAgain()
+		{
+			string name = "UpdTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			DateTime first = DateTime.UtcNow.AddMinutes(-10);
+			ServeUpdate(name, "1.0.0", "First", first);
+			Assert.Equal("1.0.0", Check(name));
+
+			// A changed info file dated before the cached one is not fetched again.
+			ServeUpdate(name, "2.0.0", "Second", first.AddDays(-1));
+			Assert.Equal("1.0.0", Check(name));
+			Assert.Contains("Version=1.0.0", File.ReadAllText(Path.Combine(mUpdatePath, name + "_updateInfo.txt")));
+
+			// Dated after it, it is.
+			ServeUpdate(name, "2.0.0", "Second", first.AddMinutes(5));
+			Assert.Equal("2.0.0", Check(name));
+		}
+
+		[Fact]
+		public void CheckForUpdates_MissingInfoOnTheServerGivesTheTimeOutWarning()
+		{
+			string name = "UpdTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+			using (DialogAnswerer answer = DialogAnswerer.MessageDialogs("OK"))
+			{
+				FtpWebUpdater.CheckForUpdates(new List<string> { name + ".dll" }, true);
+				Assert.Equal(new List<string> { "Web Connection Time-Out" }, answer.Answered);
+			}
+
+			FtpWebUpdaterForm form = DialogAnswerer.FindOpenForm<FtpWebUpdaterForm>();
+			Assert.Equal(FtpWebUpdateFile.UpdateStatus.UpToDate, ((FtpWebUpdateFile)FindItem(form, name).Tag).InfoStatus);
+			form.Close();
+		}
+
+		/// <summary>
+		/// Checks one file with the update window shown and gives the version the window lists.
+		/// </summary>
+		private string Check(string name)
+		{
+			FtpWebUpdater.CheckForUpdates(new List<string> { name + ".dll" }, true);
+			FtpWebUpdaterForm form = DialogAnswerer.FindOpenForm<FtpWebUpdaterForm>();
+			string version = FindItem(form, name).SubItems[1].Text;
+			form.Close();
+			return version;
+		}
+
+		/// <summary>
+		/// Serves name_updateInfo.txt, dated (Last-Modified and Date) at the given time, and name.zip
+		/// holding name.dll.
+		/// </summary>
+		private void ServeUpdate(string name, string version, string info, DateTime utc)
+		{
+			string content = Path.Combine(Path.GetTempPath(), name + ".dll");
+			File.WriteAllText(content, "content of " + name);
+			Assert.True(MZip.WriteZip(content, Path.Combine(mServed, name + ".zip")));
+			File.Delete(content);
+
+			string infoFile = Path.Combine(mServed, name + "_updateInfo.txt");
+			File.WriteAllText(infoFile,
+				"[DownloadInfo]\r\n" +
+				"Name=" + name + "\r\n" +
+				"Version=" + version + "\r\n" +
+				"Info=" + info + "\r\n" +
+				"Date=" + utc.ToFileTimeUtc() + "\r\n" +
+				"Source=" + name + ".zip\r\n" +
+				"Target=" + name + ".zip\r\n" +
+				"AutoInstall=False\r\n");
+			File.SetLastWriteTimeUtc(infoFile, utc);
+		}
+
+		private static ListViewItem FindItem(Form form, string name)
+		{
+			foreach (ListViewItem item in DialogAnswerer.FindControl<ListView>(form).Items)
+			{
+				if (item.Text == name)
+					return item;
+			}
+			throw new InvalidOperationException(name + " is not listed");
+		}
+
+		private static IEnumerable<Form> OpenForms()
+		{
+			foreach (Form form in Application.OpenForms)
+				yield return form;
+		}
+	}
+}
