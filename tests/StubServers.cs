@@ -6,6 +6,10 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
+// Test classes run one after another: message dialogs are found through Application.OpenForms by any
+// test's DialogAnswerer, and the program's preference files and the stand-in servers' ports are shared.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
 	/// <summary>
@@ -21,7 +25,15 @@ namespace Tests
 		{
 			mFolder = Path.Combine(Path.GetTempPath(), "StubServers_" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(mFolder);
-			Run("start");
+			try
+			{
+				Run("start");
+			}
+			catch
+			{
+				Directory.Delete(mFolder, true);
+				throw;
+			}
 		}
 
 		/// <summary>Folder the update server serves as http://updates.example/.</summary>

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
+using CalveRen.Forms;
 using CyroRen.Utilities;
+using ZalriNix;
 using Xunit;
 
 namespace Tests
@@ -31,7 +33,7 @@ namespace Tests
 		{
 			foreach (Form form in new List<Form>(OpenForms()))
 			{
-				if (form is FtpWebUpdaterForm)
+				if (form is FtpWebUpdaterForm || form is NewsForm)
 					form.Close();
 			}
 		}
@@ -95,6 +97,37 @@ namespace Tests
 			FtpWebUpdaterForm form = DialogAnswerer.FindOpenForm<FtpWebUpdaterForm>();
 			Assert.Equal(FtpWebUpdateFile.UpdateStatus.UpToDate, ((FtpWebUpdateFile)FindItem(form, name).Tag).InfoStatus);
 			form.Close();
+		}
+
+		[Fact]
+		public void NewsCheck_ShowsDownloadedNewsNewerThanNewsDateOnce()
+		{
+			DateTime date = DateTime.UtcNow.AddMinutes(-1);
+			WELRINOR_Ini settings = LibraryManager.OpenPreferenceFile("settings.ini");
+			settings.PutString("PRC", "NewsDate", date.AddDays(-1).ToFileTimeUtc().ToString());
+			LibraryManager.ClosePreferenceFile(settings);
+
+			// The news file is an update file installed by itself into the update folder.
+			string content = Path.Combine(Path.GetTempPath(), "FileHamsterNews.rtf");
+			File.WriteAllText(content, @"{\rtf1\ansi Served news of the day\par}");
+			Assert.True(MZip.WriteZip(content, Path.Combine(mServed, "FileHamsterNews.zip")));
+			File.Delete(content);
+			string infoFile = Path.Combine(mServed, "FileHamsterNews_updateInfo.txt");
+			File.WriteAllText(infoFile, "[DownloadInfo]\r\nName=News\r\nVersion=1\r\nInfo=News\r\nDate=" + date.ToFileTimeUtc() +
+				"\r\nSource=FileHamsterNews.zip\r\nTarget=FileHamsterNews.zip\r\nAutoInstall=True\r\n");
+
+			FtpWebUpdater.CheckForUpdates(new List<string> { "FileHamsterNews.rtf" }, true);
+			DialogAnswerer.FindOpenForm<FtpWebUpdaterForm>().Close();
+			Assert.True(File.Exists(Path.Combine(mUpdatePath, "FileHamsterNews.rtf")));
+
+			NewsForm.NewsCheck();
+			NewsForm news = DialogAnswerer.FindOpenForm<NewsForm>();
+			Assert.NotNull(news);
+			Assert.Contains("Served news of the day", DialogAnswerer.FindControl<RichTextBox>(news).Text);
+			news.Close();
+
+			NewsForm.NewsCheck();
+			Assert.Null(DialogAnswerer.FindOpenForm<NewsForm>());
 		}
 
 		/// <summary>

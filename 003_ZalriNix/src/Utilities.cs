@@ -1305,9 +1305,9 @@ namespace ZalriNix
                 foreach (string file in allFilesInFolder)
                 {
                     // Only settings files are copied; revision contents are left out of the zip.
-                    if ((file.EndsWith(@"\Library.Info", StringComparison.CurrentCultureIgnoreCase)) ||
-                        (file.EndsWith(@"\Watch.Info", StringComparison.CurrentCultureIgnoreCase)) ||
-                        (file.EndsWith(@"\SubFolder.Info", StringComparison.CurrentCultureIgnoreCase)) ||
+                    if ((file.EndsWith(Path.DirectorySeparatorChar + "Library.Info", StringComparison.CurrentCultureIgnoreCase)) ||
+                        (file.EndsWith(Path.DirectorySeparatorChar + "Watch.Info", StringComparison.CurrentCultureIgnoreCase)) ||
+                        (file.EndsWith(Path.DirectorySeparatorChar + "SubFolder.Info", StringComparison.CurrentCultureIgnoreCase)) ||
                         (file.EndsWith(".DocumentInfo", StringComparison.CurrentCultureIgnoreCase)))
                     {
                         // The percentage is measured against all files found, not just the Info
@@ -1342,11 +1342,12 @@ namespace ZalriNix
             int index = repositoryName.IndexOf("~");
             if (index != -1)
             {
-                // A name holding "~~" at its first "~" encodes a UNC path, and every "~" turns
-                // back into "\". This Substring throws when the only "~" is the last character.
-                if (string.Compare(repositoryName.Substring(index, "~~".Length), "~~", true) == 0)
+                // A name starting with "~" (no drive letter, as on Linux) or holding "~~" at its
+                // first "~" (a UNC path) turns every "~" back into a separator. This Substring
+                // throws when the only "~" is the last character.
+                if (index == 0 || string.Compare(repositoryName.Substring(index, "~~".Length), "~~", true) == 0)
                 {
-                    filename = repositoryName.Replace("~", @"\");
+                    filename = repositoryName.Replace('~', Path.DirectorySeparatorChar);
                 }
                 else
                 {
@@ -1383,20 +1384,21 @@ namespace ZalriNix
                     // driveName is the first path segment after the library root, e.g. root
                     // "D:\Lib" and "D:\Lib\C~Work\a\f.txt.DocumentInfo" give "C~Work".
                     string driveName = repositoryFilename.Substring(libraryRoot.TrimEnd(Path.DirectorySeparatorChar).Length + 1);
-                    if (driveName.IndexOf(@"\") != -1)
-                        driveName = driveName.Substring(0, driveName.IndexOf(@"\"));
+                    if (driveName.IndexOf(Path.DirectorySeparatorChar) != -1)
+                        driveName = driveName.Substring(0, driveName.IndexOf(Path.DirectorySeparatorChar));
 
                     // The part after the drive segment is kept as written, so "D:\Lib\C~Work\a"
                     // gives "a".
                     string relativePathAndFile = repositoryNameExtension.Substring(libraryRoot.TrimEnd(Path.DirectorySeparatorChar).Length + 1 + driveName.Length).Trim(Path.DirectorySeparatorChar);
-                    library = driveName.Replace("~", @"\");
-                    // A name that decodes to a leading "\\" is a UNC share and gets no drive
-                    // colon; otherwise the first character is the drive letter, so "C\Work"
-                    // becomes "C:\Work".
-                    if (!library.StartsWith(@"\\"))
+                    library = driveName.Replace('~', Path.DirectorySeparatorChar);
+                    // A name starting with "~" is a UNC share ("~~") or a path with no drive
+                    // letter (Linux) and gets no drive colon; otherwise the first character is
+                    // the drive letter, so "C\Work" becomes "C:\Work".
+                    if (!driveName.StartsWith("~"))
                     {
-                        library = Path.Combine(library.Substring(0, 1) + @":" + library.Substring(1), relativePathAndFile);
+                        library = library.Substring(0, 1) + @":" + library.Substring(1);
                     }
+                    library = Path.Combine(library, relativePathAndFile);
 
                     // When the rebuilt folder already ends with the file name it is cut off so
                     // that Combine does not add it twice; a bare "C:" gets its separator back so
@@ -1516,7 +1518,7 @@ namespace ZalriNix
         {
             if (filename != null)
             {
-                int backSlash = filename.LastIndexOf(@"\");
+                int backSlash = filename.LastIndexOf(Path.DirectorySeparatorChar);
                 if (backSlash != -1)
                     filename = filename.Substring(backSlash + 1, filename.Length - (backSlash + 1));
             }
@@ -1565,7 +1567,7 @@ namespace ZalriNix
 
             if (filename != null)
             {
-                int backSlash = filename.LastIndexOf(@"\");
+                int backSlash = filename.LastIndexOf(Path.DirectorySeparatorChar);
                 if (backSlash != -1)
                     path = filename.Substring(0, backSlash);
             }

@@ -4,8 +4,8 @@
 #  - update server http://updates.example (FtpWebUpdater.cs:16, HttpConnection): a plain HTTP file
 #    server (python3 -m http.server) on port 80 over UPDATE_ROOT; it serves whatever that folder holds
 #    (the code asks for /MUpdates/<X>_updateInfo.txt and the archives those files name).
-#  - plugin update FTP server updates.example (PluginsUpdate.cs:71): Debian python3-pyftpdlib on port 21,
-#    user FTP_USER with the password the code uses, home FTP_ROOT with an Updates/ subfolder;
+#  - plugin update FTP server updates.example (PluginsUpdate.cs:71): ftp_server.py (Debian python3-pyftpdlib)
+#    on port 21, user FTP_USER with the password the code uses, home FTP_ROOT with an Updates/ subfolder;
 #    active and passive mode.
 #  - support mail server smtp.helpdesk.example (Utilities.cs:1673): smtp_sink.py (Debian python3-aiosmtpd)
 #    on port 25, keeping each message as a .eml file in MAIL_DIR.
@@ -95,7 +95,7 @@ setsid "$PY" -m http.server 80 --bind 127.0.0.1 --directory "$UPDATE_ROOT" \
 	> "$RUN_DIR/http.log" 2>&1 < /dev/null &
 echo $! > "$RUN_DIR/http.pid"
 
-setsid "$PY" -m pyftpdlib -i 127.0.0.1 -p 21 -d "$FTP_ROOT" -u "$FTP_USER" -P "$FTP_PASSWORD" \
+setsid "$PY" "$HERE/ftp_server.py" "$FTP_ROOT" "$FTP_USER" "$FTP_PASSWORD" 127.0.0.1 21 \
 	> "$RUN_DIR/ftp.log" 2>&1 < /dev/null &
 echo $! > "$RUN_DIR/ftp.pid"
 
