@@ -362,6 +362,8 @@ namespace Tests
 		{
 			foreach (WatchItem watch in Library.GetWatchItems())
 				watch.ShutdownSystemFileWatch();
+			// Changes already queued still start revision timers: let them start, then end them.
+			Thread.Sleep(300);
 			Manager.Shutdown();
 			Directory.Delete(Root, true);
 			ClearPreferences();

@@ -103,7 +103,6 @@ namespace CalveRen
 
 			Utils_Registry.SaveInstallPath();
 			LoadInstallDate();
-			mStartAtLogonMenuItem.Checked = IsAutoStart();
 
 			PluginManager.Instance.LoadPlugins(this);
 			PluginManager.Instance.ActivatePlugins();
@@ -168,25 +167,6 @@ namespace CalveRen
 				LibraryManager.ClosePreferenceFile(settings);
 			}
 			return value;
-		}
-
-		private static bool IsAutoStart()
-		{
-			try
-			{
-				Microsoft.Win32.RegistryKey runKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run");
-				if (runKey != null)
-				{
-					bool autoStart = runKey.GetValue("FileHamster") != null;
-					runKey.Close();
-					return autoStart;
-				}
-			}
-			catch (Exception ex)
-			{
-				TraceMessage.TraceLevel3("Could not read the AutoStart reg key", ex.Message);
-			}
-			return false;
 		}
 		#endregion
 
@@ -275,8 +255,6 @@ namespace CalveRen
 					MWResponse.TellError("Could not mount the library", folderDialog.SelectedPath);
 					return;
 				}
-				// The watches of the mounted library start watching now, as at start.
-				library.RegisterSystemFileWatch();
 			}
 		}
 
@@ -506,7 +484,7 @@ namespace CalveRen
 			this.MainMenuStrip = this.mMenuStrip;
 			this.Name = "CalveRen";
 			this.StartPosition = FormStartPosition.CenterScreen;
-			this.Text = "FileHamster";
+			this.Text = "CalveRen";
 			this.Load += new EventHandler(this.CalveRen_Load);
 			this.FormClosing += new FormClosingEventHandler(this.CalveRen_FormClosing);
 			this.mMenuStrip.ResumeLayout(false);

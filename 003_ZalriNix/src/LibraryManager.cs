@@ -402,6 +402,7 @@ namespace ZalriNix
                     {
                         mLibraries.Add(library);
                         Save();
+                        library.RegisterSystemFileWatch();
                         mWatchEvents.DoEvent_LibraryUpdated(library);
                     }
                 }

@@ -1391,14 +1391,16 @@ namespace ZalriNix
                     // gives "a".
                     string relativePathAndFile = repositoryNameExtension.Substring(libraryRoot.TrimEnd(Path.DirectorySeparatorChar).Length + 1 + driveName.Length).Trim(Path.DirectorySeparatorChar);
                     library = driveName.Replace('~', Path.DirectorySeparatorChar);
-                    // A name starting with "~" is a UNC share ("~~") or a path with no drive
-                    // letter (Linux) and gets no drive colon; otherwise the first character is
-                    // the drive letter, so "C\Work" becomes "C:\Work".
-                    if (!driveName.StartsWith("~"))
+                    // A name that decodes to a leading "\\" is a UNC share and gets no drive
+                    // colon, nor does a name starting with one "~" (no drive letter, as on Linux);
+                    // otherwise the first character is the drive letter, so "C\Work" becomes
+                    // "C:\Work".
+                    if (driveName.StartsWith("~") && !driveName.StartsWith("~~"))
+                        library = Path.Combine(library, relativePathAndFile);
+                    else if (!library.StartsWith(@"\\"))
                     {
-                        library = library.Substring(0, 1) + @":" + library.Substring(1);
+                        library = Path.Combine(library.Substring(0, 1) + @":" + library.Substring(1), relativePathAndFile);
                     }
-                    library = Path.Combine(library, relativePathAndFile);
 
                     // When the rebuilt folder already ends with the file name it is cut off so
                     // that Combine does not add it twice; a bare "C:" gets its separator back so

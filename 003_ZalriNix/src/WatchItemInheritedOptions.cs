@@ -48,7 +48,7 @@ namespace ZalriNix
             }
         }
 
-        [System.ComponentModel.Description("Specifies the file patterns (comma delimited) that are always ignored, such as FileHamster's own revision and lock copies.  Example: '*.tmp,*.bak,~*.*' (Spaces will be respected)")]
+        [System.ComponentModel.Description("Specifies the file patterns (comma delimited) that are always ignored, such as the program's own revision and lock copies.  Example: '*.tmp,*.bak,~*.*' (Spaces will be respected)")]
         [System.ComponentModel.Category("Watch")]
         public virtual string DefaultIgnorePatterns
         {
@@ -81,7 +81,7 @@ namespace ZalriNix
             }
         }
 
-        [System.ComponentModel.Description("Specifies whether to scan the watch and create revisions of changed documents when FileHamster starts.")]
+        [System.ComponentModel.Description("Specifies whether to scan the watch and create revisions of changed documents when the program starts.")]
         [System.ComponentModel.Category("Watch")]
         public virtual bool UpdateRevisionsOnStartup
         {
