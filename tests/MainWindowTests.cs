@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using CalveRen;
+using ZalriNix;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The program as it starts: the main window (CalveRen.CalveRen) with its panel WatchFullListForm,
+	/// the tree and the revision list (MainWatchItemListView), driven through its controls as a user would.
+	/// </summary>
+	public class MainWindowTests : IDisposable
+	{
+		private MainWindowScratch s = new MainWindowScratch();
+
+		public void Dispose()
+		{
+			s.Dispose();
+		}
+
+		[Fact]
+		public void LiveChange_InTheSelectedWatch_ShowsANewRowInTheRevisionList()
+		{
+			s.SelectWatch();
+			s.WriteAndWaitForRows("first", 1);
+
+			ListViewItem row = s.WriteAndWaitForRows("second", 2);
+			Assert.Equal("second", File.ReadAllText(((Revision)row.Tag).RevisionFilename.FullFilename));
+		}
+
+		[Fact]
+		public void Restore_WithTwoRowsSelected_RestoresNothingAndSaysSo()
+		{
+			s.SelectWatch();
+			s.WriteAndWaitForRows("first", 1);
+			s.WriteAndWaitForRows("second", 2);
+			ListViewItem newest = s.WriteAndWaitForRows("third", 3);
+			foreach (ListViewItem row in s.List.Items)
+				row.Selected = row != newest;
+
+			List<string> messages = new List<string>();
+			using (MainWindowScratch.Answer<CyroRen.Forms.WELRINORResponse>(delegate(CyroRen.Forms.WELRINORResponse dialog)
+			{
+				messages.Add(MainWindowScratch.Texts(dialog));
+				((Button)dialog.AcceptButton).PerformClick();
+			}))
+				s.ClickListMenu("Restore");
+
+			Assert.Single(messages);
+			Assert.Contains("can only restore one revision", messages[0]);
+			Assert.Equal("third", File.ReadAllText(s.File));
+		}
+
+		[Fact]
+		public void NewLibrary_ThroughNewLibraryForm_IsInTheTreeAndInLibrariesInfo()
+		{
+			string name = "New " + Path.GetFileName(s.Root);
+			string location = Path.Combine(s.Root, "new");
+
+			using (MainWindowScratch.Answer<NewLibraryForm>(delegate(NewLibraryForm form)
+			{
+				form.Controls.Find("NewNameTextBox", true)[0].Text = name;
+				form.Controls.Find("NewBackupDirectoryTextBox", true)[0].Text = location;
+				form.Controls.Find("NewDescriptionTextBox", true)[0].Text = "made by a user";
+				((Button)form.AcceptButton).PerformClick();
+			}))
+				s.ClickMainMenu("New Library...");
+
+			Assert.True(MainWindowScratch.WaitFor(delegate { return s.FindLibraryNode(name) != null; }), "no tree node " + name);
+			Assert.Equal(location, ((Library)s.FindLibraryNode(name).Tag).Location);
+			Assert.True(File.Exists(Path.Combine(location, "Library.Info")));
+			WELRINOR_Ini libraries = new WELRINOR_Ini(LibraryManager.BuildDefaultPreferenceFilename("Libraries.Info"));
+			Assert.True(libraries.KeyExist("Libraries", location));
+		}
+	}
+
+	/// <summary>
+	/// A scratch folder under /tmp with a library "lib" watching the folder "w", and the main window
+	/// started on it with the update check off; the preference files are put back as they were after.
+	/// </summary>
+	internal sealed class MainWindowScratch : IDisposable
+	{
+		public string Root = Path.Combine(Path.GetTempPath(), "MainWindowTests_" + Guid.NewGuid().ToString("N"));
+		public string File;
+		public global::CalveRen.CalveRen Main;
+		public TreeView Tree;
+		public ListView List;
+		private Dictionary<string, string> mPreferences = new Dictionary<string, string>();
+		private List<Form> mFormsBefore = new List<Form>();
+
+		public MainWindowScratch()
+		{
+			Assert.StartsWith("/tmp/", Root);
+			string watched = Path.Combine(Root, "w");
+			Directory.CreateDirectory(watched);
+			File = Path.Combine(watched, "a.txt");
+
+			foreach (string name in new[] { "settings.ini", "Libraries.Info", "offlineFiles.ini" })
+			{
+				string file = LibraryManager.BuildDefaultPreferenceFilename(name);
+				mPreferences[file] = System.IO.File.Exists(file) ? System.IO.File.ReadAllText(file) : null;
+				if (name != "settings.ini")
+					System.IO.File.Delete(file);
+			}
+			WELRINOR_Ini settings = LibraryManager.OpenPreferenceFile("settings.ini");
+			settings.PutString("PRC", "CheckForUpdates", "False");
+			LibraryManager.ClosePreferenceFile(settings);
+
+			// The library and its watch are made and saved the way the engine keeps them, then the
+			// main window loads them from Libraries.Info.
+			LibraryManager manager = new LibraryManager();
+			manager.NewLibrary("Library " + Path.GetFileName(Root), Path.Combine(Root, "lib"), "").AddWatchItem(watched, "w").ShutdownSystemFileWatch();
+			manager.Shutdown();
+
+			foreach (Form form in Application.OpenForms)
+				mFormsBefore.Add(form);
+			Main = new global::CalveRen.CalveRen();
+			Main.Show();
+			Tree = (TreeView)Main.Controls.Find("mTreeView", true)[0];
+			List = (ListView)Main.Controls.Find("MainWatchListView", true)[0];
+		}
+
+		/// <summary>Selects the watch's node in the tree, as a click on it does.</summary>
+		public void SelectWatch()
+		{
+			Tree.SelectedNode = FindLibraryNode("Library " + Path.GetFileName(Root)).Nodes[0];
+			Assert.IsType<WatchItem>(Tree.SelectedNode.Tag);
+		}
+
+		public TreeNode FindLibraryNode(string name)
+		{
+			foreach (TreeNode node in Tree.Nodes)
+				if (node.Text == name)
+					return node;
+			return null;
+		}
+
+		/// <summary>Writes the watched file and waits for the list to hold count rows; gives the row of the new revision.</summary>
+		public ListViewItem WriteAndWaitForRows(string text, int count)
+		{
+			System.IO.File.WriteAllText(File, text);
+			Assert.True(WaitFor(delegate { return List.Items.Count == count; }), "no row " + count + " in the revision list");
+			foreach (ListViewItem row in List.Items)
+				if (System.IO.File.ReadAllText(((Revision)row.Tag).RevisionFilename.FullFilename) == text)
+					return row;
+			throw new InvalidOperationException("no row of the revision \"" + text + "\"");
+		}
+
+		public void ClickMainMenu(string text)
+		{
+			foreach (ToolStripMenuItem menu in Main.MainMenuStrip.Items)
+				foreach (ToolStripItem item in menu.DropDownItems)
+					if (item.Text == text)
+						item.PerformClick();
+		}
+
+		/// <summary>Opens the revision list's context menu and clicks the entry.</summary>
+		public void ClickListMenu(string text)
+		{
+			ContextMenuStrip menu = List.ContextMenuStrip;
+			menu.Show(List, 10, 10);
+			foreach (ToolStripItem item in menu.Items)
+				if (item.Text == text)
+				{
+					Assert.True(item.Enabled, text + " is disabled");
+					menu.Close();
+					item.PerformClick();
+				}
+		}
+
+		/// <summary>
+		/// While the returned timer lives, each visible open form of type T is answered once, as a user would.
+		/// </summary>
+		public static System.Windows.Forms.Timer Answer<T>(Action<T> answer) where T : Form
+		{
+			List<Form> answered = new List<Form>();
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				foreach (Form form in new List<Form>(EnumerateOpenForms()))
+					if (form is T && form.Visible && !answered.Contains(form))
+					{
+						answered.Add(form);
+						answer((T)form);
+					}
+			};
+			timer.Start();
+			return timer;
+		}
+
+		private static IEnumerable<Form> EnumerateOpenForms()
+		{
+			foreach (Form form in Application.OpenForms)
+				yield return form;
+		}
+
+		/// <summary>The texts of the control and of all its children.</summary>
+		public static string Texts(Control control)
+		{
+			string texts = control.Text;
+			foreach (Control child in control.Controls)
+				texts += "\n" + Texts(child);
+			return texts;
+		}
+
+		/// <summary>Pumps messages until the condition holds or 30 seconds have passed.</summary>
+		public static bool WaitFor(Func<bool> condition)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!condition())
+			{
+				if (watch.Elapsed.TotalSeconds > 30)
+					return false;
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+			return true;
+		}
+
+		public void Dispose()
+		{
+			foreach (TreeNode node in Tree.Nodes)
+				foreach (WatchItem watch in ((Library)node.Tag).GetWatchItems())
+					watch.ShutdownSystemFileWatch();
+			// Changes already queued still start revision timers: let them start, then the close ends them.
+			Stopwatch pause = Stopwatch.StartNew();
+			WaitFor(delegate { return pause.ElapsedMilliseconds > 300; });
+			Main.Close();
+			foreach (Form form in new List<Form>(EnumerateOpenForms()))
+				if (!mFormsBefore.Contains(form))
+					form.Close();
+			Directory.Delete(Root, true);
+			foreach (KeyValuePair<string, string> preference in mPreferences)
+				if (preference.Value == null)
+					System.IO.File.Delete(preference.Key);
+				else
+					System.IO.File.WriteAllText(preference.Key, preference.Value);
+		}
+	}
+}
