@@ -291,7 +291,6 @@ namespace Tests
 		public Scratch()
 		{
 			Assert.StartsWith("/tmp/", Root);
-			File.AppendAllText("/tmp/h17/roots.log", Root + " " + new StackTrace().GetFrame(2).GetMethod().DeclaringType.Name + "\n"); //DBG
 			LibPath = Path.Combine(Root, "lib");
 			Watched = Path.Combine(Root, "w");
 			Directory.CreateDirectory(Watched);

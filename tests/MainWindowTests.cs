@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using CalveRen;
+using CalveRen.Forms;
 using ZalriNix;
 using Xunit;
 
@@ -53,7 +55,7 @@ namespace Tests
 
 			Assert.Single(messages);
 			Assert.Contains("can only restore one revision", messages[0]);
-			Assert.Equal("third", File.ReadAllText(s.File));
+			Assert.Equal("third", File.ReadAllText(s.WatchedFile));
 		}
 
 		[Fact]
@@ -86,26 +88,26 @@ namespace Tests
 	internal sealed class MainWindowScratch : IDisposable
 	{
 		public string Root = Path.Combine(Path.GetTempPath(), "MainWindowTests_" + Guid.NewGuid().ToString("N"));
-		public string File;
+		public string WatchedFile;
 		public global::CalveRen.CalveRen Main;
 		public TreeView Tree;
 		public ListView List;
 		private Dictionary<string, string> mPreferences = new Dictionary<string, string>();
-		private List<Form> mFormsBefore = new List<Form>();
+		private List<Form> mFormsBefore;
 
 		public MainWindowScratch()
 		{
 			Assert.StartsWith("/tmp/", Root);
 			string watched = Path.Combine(Root, "w");
 			Directory.CreateDirectory(watched);
-			File = Path.Combine(watched, "a.txt");
+			WatchedFile = Path.Combine(watched, "a.txt");
 
 			foreach (string name in new[] { "settings.ini", "Libraries.Info", "offlineFiles.ini" })
 			{
 				string file = LibraryManager.BuildDefaultPreferenceFilename(name);
-				mPreferences[file] = System.IO.File.Exists(file) ? System.IO.File.ReadAllText(file) : null;
+				mPreferences[file] = File.Exists(file) ? File.ReadAllText(file) : null;
 				if (name != "settings.ini")
-					System.IO.File.Delete(file);
+					File.Delete(file);
 			}
 			WELRINOR_Ini settings = LibraryManager.OpenPreferenceFile("settings.ini");
 			settings.PutString("PRC", "CheckForUpdates", "False");
@@ -117,8 +119,7 @@ namespace Tests
 			manager.NewLibrary("Library " + Path.GetFileName(Root), Path.Combine(Root, "lib"), "").AddWatchItem(watched, "w").ShutdownSystemFileWatch();
 			manager.Shutdown();
 
-			foreach (Form form in Application.OpenForms)
-				mFormsBefore.Add(form);
+			mFormsBefore = Application.OpenForms.Cast<Form>().ToList();
 			Main = new global::CalveRen.CalveRen();
 			Main.Show();
 			Tree = (TreeView)Main.Controls.Find("mTreeView", true)[0];
@@ -143,10 +144,10 @@ namespace Tests
 		/// <summary>Writes the watched file and waits for the list to hold count rows; gives the row of the new revision.</summary>
 		public ListViewItem WriteAndWaitForRows(string text, int count)
 		{
-			System.IO.File.WriteAllText(File, text);
+			File.WriteAllText(WatchedFile, text);
 			Assert.True(WaitFor(delegate { return List.Items.Count == count; }), "no row " + count + " in the revision list");
 			foreach (ListViewItem row in List.Items)
-				if (System.IO.File.ReadAllText(((Revision)row.Tag).RevisionFilename.FullFilename) == text)
+				if (File.ReadAllText(((Revision)row.Tag).RevisionFilename.FullFilename) == text)
 					return row;
 			throw new InvalidOperationException("no row of the revision \"" + text + "\"");
 		}
@@ -183,7 +184,7 @@ namespace Tests
 			timer.Interval = 100;
 			timer.Tick += delegate
 			{
-				foreach (Form form in new List<Form>(EnumerateOpenForms()))
+				foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
 					if (form is T && form.Visible && !answered.Contains(form))
 					{
 						answered.Add(form);
@@ -192,12 +193,6 @@ namespace Tests
 			};
 			timer.Start();
 			return timer;
-		}
-
-		private static IEnumerable<Form> EnumerateOpenForms()
-		{
-			foreach (Form form in Application.OpenForms)
-				yield return form;
 		}
 
 		/// <summary>The texts of the control and of all its children.</summary>
@@ -232,15 +227,20 @@ namespace Tests
 			Stopwatch pause = Stopwatch.StartNew();
 			WaitFor(delegate { return pause.ElapsedMilliseconds > 300; });
 			Main.Close();
-			foreach (Form form in new List<Form>(EnumerateOpenForms()))
+			foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
 				if (!mFormsBefore.Contains(form))
+				{
+					// The banner and the bubbles of the new revisions; a bubble leaves its animator first.
+					if (form is Bubble)
+						BubbleAnimator.Instance.RemoveBubble((Bubble)form);
 					form.Close();
+				}
 			Directory.Delete(Root, true);
 			foreach (KeyValuePair<string, string> preference in mPreferences)
 				if (preference.Value == null)
-					System.IO.File.Delete(preference.Key);
+					File.Delete(preference.Key);
 				else
-					System.IO.File.WriteAllText(preference.Key, preference.Value);
+					File.WriteAllText(preference.Key, preference.Value);
 		}
 	}
 }
