@@ -141,15 +141,19 @@ namespace Tests
 			return null;
 		}
 
-		/// <summary>Writes the watched file and waits for the list to hold count rows; gives the row of the new revision.</summary>
+		/// <summary>Writes the watched file and waits for the list to show the row of its new revision, the count-th row.</summary>
 		public ListViewItem WriteAndWaitForRows(string text, int count)
 		{
 			File.WriteAllText(WatchedFile, text);
-			Assert.True(WaitFor(delegate { return List.Items.Count == count; }), "no row " + count + " in the revision list");
-			foreach (ListViewItem row in List.Items)
-				if (File.ReadAllText(((Revision)row.Tag).RevisionFilename.FullFilename) == text)
-					return row;
-			throw new InvalidOperationException("no row of the revision \"" + text + "\"");
+			ListViewItem found = null;
+			WaitFor(delegate
+			{
+				found = List.Items.Cast<ListViewItem>().FirstOrDefault(row => File.ReadAllText(((Revision)row.Tag).RevisionFilename.FullFilename) == text);
+				return found != null;
+			});
+			string[] rows = List.Items.Cast<ListViewItem>().Select(row => File.ReadAllText(((Revision)row.Tag).RevisionFilename.FullFilename)).ToArray();
+			Assert.True(found != null && rows.Length == count, "rows: " + string.Join(", ", rows) + "; wanted " + count + " with " + text);
+			return found;
 		}
 
 		public void ClickMainMenu(string text)
