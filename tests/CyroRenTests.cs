@@ -70,56 +70,10 @@ namespace Tests
 		[Fact]
 		public void AskYesNo_GivesTheButtonTheUserClicked()
 		{
-			Assert.Equal(DialogResult.No, Answer("&No", delegate { return MWResponse.AskYesNo("Delete", "Delete this library?", "/tmp/library"); }));
-			Assert.Equal(DialogResult.Yes, Answer("&Yes", delegate { return MWResponse.AskYesNo("Delete", "Delete this library?", "/tmp/library"); }));
-		}
-
-		/// <summary>
-		/// Runs ask while a timer finds the open message dialog and clicks the button with the given text,
-		/// as a user would. A dialog without that button is closed, so the test fails instead of waiting.
-		/// </summary>
-		private static DialogResult Answer(string buttonText, Func<DialogResult> ask)
-		{
-			Timer timer = new Timer();
-			timer.Interval = 200;
-			timer.Tick += delegate
-			{
-				foreach (Form form in Application.OpenForms)
-				{
-					if (!(form is CyroRen.Forms.WELRINORResponse) || !form.Visible)
-						continue;
-					timer.Stop();
-					Button button = FindButton(form, buttonText);
-					if (button != null)
-						button.PerformClick();
-					else
-						form.Close();
-					return;
-				}
-			};
-			timer.Start();
-			try
-			{
-				return ask();
-			}
-			finally
-			{
-				timer.Dispose();
-			}
-		}
-
-		private static Button FindButton(Control parent, string text)
-		{
-			foreach (Control control in parent.Controls)
-			{
-				Button button = control as Button;
-				if (button != null && button.Text == text)
-					return button;
-				button = FindButton(control, text);
-				if (button != null)
-					return button;
-			}
-			return null;
+			using (DialogAnswerer.MessageDialogs("&No"))
+				Assert.Equal(DialogResult.No, MWResponse.AskYesNo("Delete", "Delete this library?", "/tmp/library"));
+			using (DialogAnswerer.MessageDialogs("&Yes"))
+				Assert.Equal(DialogResult.Yes, MWResponse.AskYesNo("Delete", "Delete this library?", "/tmp/library"));
 		}
 	}
 }
