@@ -377,6 +377,8 @@ namespace CalveRen.MainWatchForm
         private void ReInheritMenuItem_Click(object sender, EventArgs e)
         {
             ZalriNix.Utilities.ReInheritProperties(mSelectedObject);
+            // The reset is kept in the object's info file, as MainOptions keeps its changes.
+            ZalriNix.Utilities.SaveObject(mSelectedObject);
         }
 
         private void ProtectMenuItem_Click(object sender, EventArgs e)
@@ -470,8 +472,15 @@ namespace CalveRen.MainWatchForm
         /// </summary>
         private void RunOnWindowThread(MethodInvoker action)
         {
+            // Under Mono a tree that scrolls (as Expand does) waits for an X event that the loop of a
+            // dialog shown on an engine thread can take first; with updates held it only redraws.
             if (mMain.IsHandleCreated && !mMain.IsDisposed)
-                mMain.BeginInvoke(action);
+                mMain.BeginInvoke((MethodInvoker)delegate
+                {
+                    mTreeView.BeginUpdate();
+                    try { action(); }
+                    finally { mTreeView.EndUpdate(); }
+                });
         }
 
         internal void RegisterWatchEvents(WatchEvents watchEvents)
@@ -555,7 +564,12 @@ namespace CalveRen.MainWatchForm
 
         private void WatchEvents_DocumentAdded(Document document)
         {
-            RunOnWindowThread(delegate { AddPathNode(document.GetWatchItem(), document.SourceFullFilename, document); });
+            // DocumentUpdated also follows the removal of a document; one no longer in its folder gets no node.
+            RunOnWindowThread(delegate
+            {
+                if (document.GetSubfolder() == null || document.GetSubfolder().GetLoadedDocuments().Contains(document))
+                    AddPathNode(document.GetWatchItem(), document.SourceFullFilename, document);
+            });
         }
 
         private void WatchEvents_DocumentDeleted(Document document)

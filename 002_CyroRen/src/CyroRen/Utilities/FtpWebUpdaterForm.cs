@@ -135,7 +135,13 @@ namespace CyroRen.Utilities
 
 			mStatus.Text = message;
 			if (!state)
+			{
 				mProgress.Value = mProgress.Minimum;
+				// A file found up to date, or whose check failed, gets no progress call; its row shows it here.
+				foreach (ListViewItem item in mFileList.Items)
+					if (((FtpWebUpdateFile)item.Tag).InfoStatus == FtpWebUpdateFile.UpdateStatus.UpToDate)
+						item.SubItems[3].Text = FtpWebUpdateFile.UpdateStatus.UpToDate.ToString();
+			}
 			Refresh();
 		}
 
