@@ -304,6 +304,9 @@ namespace CalveRen
 				if (newWatchForm.ShowDialog(this) == DialogResult.OK)
 				{
 					library.AddWatchItem(watchItem);
+					// The files already there get their first revision.
+					if (watchItem.CreateInitialVersionDetection)
+						watchItem.GetRootFolder().UpdateRevisions();
 				}
 			}
 		}
