@@ -67,6 +67,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void InitialScan_GivesTheFilesAlreadyThereTheirFirstRevisionInSubfoldersToo()
+		{
+			Directory.CreateDirectory(Path.Combine(s.Watched, "sub"));
+			string top = s.Write("a.txt", "top");
+			string inner = s.Write(Path.Combine("sub", "b.txt"), "inner");
+			WatchItem watch = s.Watch();
+
+			watch.GetRootFolder().UpdateRevisions();
+
+			Assert.Equal("top", File.ReadAllText(s.WaitForRevisions(watch, top, 1)[0].RevisionFilename.FullFilename));
+			Assert.Equal("inner", File.ReadAllText(s.WaitForRevisions(watch, inner, 1)[0].RevisionFilename.FullFilename));
+		}
+
+		[Fact]
 		public void LiveChange_MakesARevisionUnderTheLibraryNotInTheWatchedFolder()
 		{
 			WatchItem watch = s.Watch();
