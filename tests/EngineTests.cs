@@ -351,13 +351,13 @@ namespace Tests
 			return revisions;
 		}
 
-		/// <summary>Pumps messages until the condition holds or 20 seconds have passed.</summary>
+		/// <summary>Pumps messages until the condition holds or 30 seconds have passed.</summary>
 		public static bool WaitFor(Func<bool> condition)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
 			while (!condition())
 			{
-				if (watch.Elapsed.TotalSeconds > 20)
+				if (watch.Elapsed.TotalSeconds > 30)
 					return false;
 				Application.DoEvents();
 				Thread.Sleep(50);

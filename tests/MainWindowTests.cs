@@ -73,7 +73,7 @@ namespace Tests
 			}))
 				s.ClickMainMenu("New Library...");
 
-			Assert.True(MainWindowScratch.WaitFor(delegate { return s.FindLibraryNode(name) != null; }), "no tree node " + name);
+			Assert.True(Scratch.WaitFor(delegate { return s.FindLibraryNode(name) != null; }), "no tree node " + name);
 			Assert.Equal(location, ((Library)s.FindLibraryNode(name).Tag).Location);
 			Assert.True(File.Exists(Path.Combine(location, "Library.Info")));
 			WELRINOR_Ini libraries = new WELRINOR_Ini(LibraryManager.BuildDefaultPreferenceFilename("Libraries.Info"));
@@ -146,7 +146,7 @@ namespace Tests
 		{
 			File.WriteAllText(WatchedFile, text);
 			ListViewItem found = null;
-			WaitFor(delegate
+			Scratch.WaitFor(delegate
 			{
 				found = List.Items.Cast<ListViewItem>().FirstOrDefault(row => File.ReadAllText(((Revision)row.Tag).RevisionFilename.FullFilename) == text);
 				return found != null;
@@ -208,20 +208,6 @@ namespace Tests
 			return texts;
 		}
 
-		/// <summary>Pumps messages until the condition holds or 30 seconds have passed.</summary>
-		public static bool WaitFor(Func<bool> condition)
-		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!condition())
-			{
-				if (watch.Elapsed.TotalSeconds > 30)
-					return false;
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
-			return true;
-		}
-
 		public void Dispose()
 		{
 			foreach (TreeNode node in Tree.Nodes)
@@ -229,7 +215,7 @@ namespace Tests
 					watch.ShutdownSystemFileWatch();
 			// Changes already queued still start revision timers: let them start, then the close ends them.
 			Stopwatch pause = Stopwatch.StartNew();
-			WaitFor(delegate { return pause.ElapsedMilliseconds > 300; });
+			Scratch.WaitFor(delegate { return pause.ElapsedMilliseconds > 300; });
 			Main.Close();
 			foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
 				if (!mFormsBefore.Contains(form))
