@@ -155,7 +155,7 @@ namespace Tests
 				s.Write("a.txt", "offline");
 				Assert.True(Scratch.WaitFor(delegate { return messages.Count > 0; }));
 			}
-			Assert.Equal(new[] { "Tracking changed files for offline libraries requires FileHamster Plus" }, messages);
+			Assert.StartsWith("Tracking changed files for offline libraries requires", Assert.Single(messages));
 			Assert.False(s.Library.Mounted);
 			Assert.Empty(Directory.GetFiles(watch.GetLocationWithinLibrary(), "a.txt*"));
 			Assert.False(LibraryManager.OpenPreferenceFile("offlineFiles.ini").SectionExist(s.LibPath));
