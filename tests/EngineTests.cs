@@ -143,6 +143,59 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RenamedFile_KeepsItsRevisionsUnderTheNewName()
+		{
+			WatchItem watch = s.Watch();
+			string file = s.Write("b.txt", "1");
+			s.WaitForRevisions(watch, file, 1);
+			File.WriteAllText(file, "2");
+			s.WaitForRevisions(watch, file, 2);
+
+			// mv renames in place (the watcher reports Renamed); File.Move links and unlinks here.
+			string renamed = Path.Combine(s.Watched, "b2.txt");
+			Process.Start("mv", file + " " + renamed).WaitForExit();
+
+			List<Revision> revisions = s.WaitForRevisions(watch, renamed, 2);
+			Assert.Equal(new[] { "2", "1" }, revisions.ConvertAll(delegate(Revision r) { return File.ReadAllText(r.RevisionFilename.FullFilename); }));
+			Assert.Empty(Directory.GetFiles(watch.GetLocationWithinLibrary(), "b.txt*"));
+		}
+
+		[Fact]
+		public void AskAsIGo_AsksAboutANewFileAndWatchThisFileGivesItARevision()
+		{
+			WatchItem watch = s.Watch();
+			watch.IncludeFilePatterns = "";
+			watch.AskMeAsIGoPrompt = true;
+
+			string file;
+			using (DialogAnswerer answerer = new DialogAnswerer(delegate(Form form)
+			{
+				if (!(form is ZalriNix.Forms.AskUserForInclusionResolutionForm))
+					return false;
+				((RadioButton)form.Controls.Find("AskWatchFileRadioButton", true)[0]).Checked = true;
+				return true;
+			}, "OK"))
+			{
+				file = s.Write("y.md", "asked");
+				s.WaitForRevisions(watch, file, 1);
+				Assert.Single(answerer.Answered);
+			}
+			Assert.Equal(",y.md", watch.IncludeFilePatterns);
+		}
+
+		[Fact]
+		public void IgnoreThisFolder_IgnoresThatFolderOnlyNotTheWatchRoot()
+		{
+			Directory.CreateDirectory(Path.Combine(s.Watched, "sub"));
+			WatchItem watch = s.Watch();
+
+			Utilities.IgnoreThisFolder(watch.GetRootFolder().GetSubfolderTree(Path.Combine(s.Watched, "sub")));
+
+			Assert.True(watch.IsIncludedFile(Path.Combine(s.Watched, "a.txt")));
+			Assert.False(watch.IsIncludedFile(Path.Combine(s.Watched, "sub", "b.txt")));
+		}
+
+		[Fact]
 		public void ChangeWhileTheLibraryIsOffline_IsSkippedWithTheUpgradeMessage_AndTheRemountKeepsOneWatch()
 		{
 			WatchItem watch = s.Watch();
@@ -211,6 +264,19 @@ namespace Tests
 			Assert.False(Directory.Exists(container));
 			Assert.Empty(s.Library.GetWatchItems());
 			Assert.Equal("kept", File.ReadAllText(file));
+		}
+
+		[Fact]
+		public void RemovingAWatchButKeepingItsBackups_StaysRemovedAfterARestart()
+		{
+			WatchItem watch = s.Watch();
+			string revision = s.WaitForRevisions(watch, s.Write("a.txt", "kept"), 1)[0].RevisionFilename.FullFilename;
+
+			using (Scratch.Answer("&No", new List<string>()))
+				Assert.True(Utilities.DeleteObject(watch));
+
+			Assert.Equal("kept", File.ReadAllText(revision));
+			Assert.Empty(Library.Load(new LibraryManager(), s.LibPath).GetWatchItems());
 		}
 
 		[Fact]

@@ -73,8 +73,12 @@ namespace ZalriNix
 			get { return mShortFullFilename; }
 			set
 			{
+				string shortFullFilename = mShortFullFilename;
 				this.SetShortFullFilename(value);
-				Save();
+				// Saved only when the stored name changed: the watcher sets it on every change event,
+				// also while a restore or a revision writes the info file.
+				if(mShortFullFilename != shortFullFilename)
+					Save();
 			}
 		}
         [Browsable(false)]

@@ -786,11 +786,12 @@ namespace ZalriNix
 			//see if this document maps to a document object
 			Subfolder subFolder = GetSubfolderTree(Path.GetDirectoryName(fullFilename));
 			// Falls back to the info file only when the file's directory resolves to this exact
-			// folder.
+			// folder and that info file exists.
 			if (subFolder == this)
 			{
 				string documentFullFilename = Document.GenerateDocumentInfoFilename(this, fullFilename);
-				return Document.Load(this, documentFullFilename);
+				if (File.Exists(documentFullFilename))
+					return Document.Load(this, documentFullFilename);
 			}
 
 			return null;

@@ -381,6 +381,9 @@ namespace ZalriNix
                 // Resetting plugins options inheritance rules
                 ReInheritPluginProperties(obj as CoreInheritedOptions);
             }
+
+            // Each reset node keeps its reset in its info file
+            SaveObject(obj);
         }
 
         private static void ReInheritPluginProperties(CoreInheritedOptions coreOptions)

@@ -547,6 +547,11 @@ namespace ZalriNix
 					// Delete folder
 					FileIO.DeleteDirectory(GetLocationWithinLibrary());
 				}
+				else
+				{
+					// The backups stay; without its Watch.Info the library no longer loads the watch
+					FileIO.DeleteFile(GenerateWatchInfoFilename());
+				}
 
 				e.Result = true;
 			}
@@ -818,7 +823,7 @@ namespace ZalriNix
 
 			// The mounted check comes after the filters in the Changed handler. A change to an
 			// excluded file therefore never triggers an offline schedule or the upgrade message.
-			if(IsIncludedFile(longFullPath))
+			if(IsIncludedFile(longFullPath) || (AskMeAsIGoPrompt && !IsIgnoredFile(longFullPath)))
 			{
 				// Don't accept events if the library for this document is
 				// not mounted
@@ -973,7 +978,7 @@ namespace ZalriNix
 			// neither a file nor a directory is only traced.
 			if(FileIO.FileExists(longFullPath))
 			{
-				if (IsIncludedFile(longFullPath))
+				if (IsIncludedFile(longFullPath) || (AskMeAsIGoPrompt && !IsIgnoredFile(longFullPath)))
 				{
 					TraceMessage.TraceLevel2(longFullPath, "Created");
 
@@ -1261,7 +1266,7 @@ namespace ZalriNix
 					}
 				}
 				else
-				if(IsIncludedFile(longNewFullPath))
+				if(IsIncludedFile(longNewFullPath) || (AskMeAsIGoPrompt && !IsIgnoredFile(longNewFullPath)))
 				{
 					TraceMessage.TraceLevel3(longOldFullPath	+ " --> " + longNewFullPath, "Renamed");
 				
@@ -1445,7 +1450,7 @@ namespace ZalriNix
 			// Chest out any ignored folders (Like 'Thumb.db')
 			if(IgnoreFolders.Length > 0)
 			{
-				string[] igFolders = IgnoreFolders.Split(",".ToCharArray());
+				string[] igFolders = IgnoreFolders.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 				if(igFolders != null)
 				{
 					// The directory is made relative to WatchPath and wrapped in backslashes.

@@ -377,8 +377,6 @@ namespace CalveRen.MainWatchForm
         private void ReInheritMenuItem_Click(object sender, EventArgs e)
         {
             ZalriNix.Utilities.ReInheritProperties(mSelectedObject);
-            // The reset is kept in the object's info file, as MainOptions keeps its changes.
-            ZalriNix.Utilities.SaveObject(mSelectedObject);
         }
 
         private void ProtectMenuItem_Click(object sender, EventArgs e)
