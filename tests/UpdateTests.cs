@@ -84,6 +84,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CheckForUpdates_FromTheMainWindow_DoesNotDownloadABinaryOlderThanTheInstalledOne()
+		{
+			string installed = Path.Combine(Application.StartupPath, "ZalriNix.dll");
+			ServeUpdate("ZalriNix", "0.1.0", "Older", File.GetLastWriteTimeUtc(installed).AddDays(-1));
+
+			using (MainWindowScratch s = new MainWindowScratch())
+			using (DialogAnswerer.MessageDialogs("OK"))
+			{
+				s.ClickMainMenu("Check for Updates");
+				DialogAnswerer.FindButton(DialogAnswerer.FindOpenForm<FtpWebUpdaterForm>(), "&Download").PerformClick();
+			}
+			Assert.False(File.Exists(Path.Combine(mUpdatePath, "FHRoot", "ZalriNix.dll")));
+		}
+
+		[Fact]
 		public void CheckForUpdates_MissingInfoOnTheServerGivesTheTimeOutWarning()
 		{
 			string name = "UpdTest" + Guid.NewGuid().ToString("N").Substring(0, 8);

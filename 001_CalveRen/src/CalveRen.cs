@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 
 using CalveRen.Forms;
@@ -68,12 +69,16 @@ namespace CalveRen
 		}
 
 		/// <summary>
-		/// The program's own files the update check asks about: its three binaries and the news
-		/// file NewsForm reads.
+		/// The program's own files the update check asks about: its three binaries, compared with the
+		/// installed files beside the program, and the news file NewsForm reads in the Updates folder.
 		/// </summary>
 		internal static List<string> UpdateFiles
 		{
-			get { return new List<string>(new string[] { "CalveRen.exe", "ZalriNix.dll", "CyroRen.dll", "FileHamsterNews.rtf" }); }
+			get
+			{
+				string bin = Application.StartupPath;
+				return new List<string>(new string[] { Path.Combine(bin, "CalveRen.exe"), Path.Combine(bin, "ZalriNix.dll"), Path.Combine(bin, "CyroRen.dll"), "FileHamsterNews.rtf" });
+			}
 		}
 		#endregion
 
