@@ -70,14 +70,15 @@ namespace CalveRen
 
 		/// <summary>
 		/// The program's own files the update check asks about: its three binaries, compared with the
-		/// installed files beside the program, and the news file NewsForm reads in the Updates folder.
+		/// installed files beside the program, and the files kept in the Updates folder: the news file
+		/// NewsForm reads and the installer FtpWebUpdater.InstallNewLocalUpdates starts.
 		/// </summary>
 		internal static List<string> UpdateFiles
 		{
 			get
 			{
 				string bin = Application.StartupPath;
-				return new List<string>(new string[] { Path.Combine(bin, "CalveRen.exe"), Path.Combine(bin, "ZalriNix.dll"), Path.Combine(bin, "CyroRen.dll"), "FileHamsterNews.rtf" });
+				return new List<string>(new string[] { Path.Combine(bin, "CalveRen.exe"), Path.Combine(bin, "ZalriNix.dll"), Path.Combine(bin, "CyroRen.dll"), "FileHamsterNews.rtf", "UpdateInstallerv2.exe" });
 			}
 		}
 		#endregion

@@ -3,7 +3,9 @@
 # all on 127.0.0.1:
 #  - update server http://updates.example (FtpWebUpdater.cs:16, HttpConnection): a plain HTTP file
 #    server (python3 -m http.server) on port 80 over UPDATE_ROOT; it serves whatever that folder holds
-#    (the code asks for /MUpdates/<X>_updateInfo.txt and the archives those files name).
+#    (the code asks for /MUpdates/<X>_updateInfo.txt and the archives those files name). Beside it, it
+#    serves the update installer stand-in (stubs/UpdateInstaller, built as bin/UpdateInstallerv2.exe) as
+#    MUpdates/UpdateInstallerv2_updateInfo.txt and .zip, which the update check installs by itself.
 #  - plugin update FTP server updates.example (PluginsUpdate.cs:71): ftp_server.py (Debian python3-pyftpdlib)
 #    on port 21, user FTP_USER with the password the code uses, home FTP_ROOT with an Updates/ subfolder;
 #    active and passive mode.
@@ -82,7 +84,14 @@ for name in $HOST_NAMES; do
 	fi
 done
 
-mkdir -p "$UPDATE_ROOT" "$FTP_ROOT/Updates" "$MAIL_DIR" "$RUN_DIR"
+mkdir -p "$UPDATE_ROOT/MUpdates" "$FTP_ROOT/Updates" "$MAIL_DIR" "$RUN_DIR"
+
+# The update installer, dated (FILETIME) as its file.
+INSTALLER=$HERE/../../bin/UpdateInstallerv2.exe
+"$PY" -m zipfile -c "$UPDATE_ROOT/MUpdates/UpdateInstallerv2.zip" "$INSTALLER"
+printf '[DownloadInfo]\r\nName=Update installer\r\nVersion=2\r\nInfo=Installs the downloaded updates\r\nDate=%s\r\nSource=UpdateInstallerv2.zip\r\nTarget=UpdateInstallerv2.zip\r\nAutoInstall=True\r\n' \
+	$(( ($(stat -c %Y "$INSTALLER") + 11644473600) * 10000000 )) > "$UPDATE_ROOT/MUpdates/UpdateInstallerv2_updateInfo.txt"
+
 stop_servers
 for port in 80 21 25; do
 	if port_open $port; then
