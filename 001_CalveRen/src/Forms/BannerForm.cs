@@ -56,6 +56,9 @@ namespace CalveRen.Forms
             // Stopped first so no further tick fires after Close.
             StayTimer.Stop();
             Close();
+            // Mono refuses the close while a modal dialog runs, so the banner is disposed instead.
+            if (!IsDisposed)
+                Dispose();
         }
     }
 }
