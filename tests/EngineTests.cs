@@ -50,6 +50,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void MountLibrary_WithTheNameOfAMountedOneIsRefused()
+		{
+			string copy = Path.Combine(s.Root, "copy");
+			Directory.CreateDirectory(copy);
+			File.Copy(Path.Combine(s.LibPath, "Library.Info"), Path.Combine(copy, "Library.Info"));
+
+			Assert.Null(s.Manager.MountLibrary(copy));
+			Assert.Same(s.Library, Assert.Single(s.Manager.GetLibraries()));
+		}
+
+		[Fact]
 		public void Watch_OnAFolderIsKeptInTheLibraryAndOneInsideTheLibraryIsRefused()
 		{
 			WatchItem watch = s.Watch();

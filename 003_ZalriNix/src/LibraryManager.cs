@@ -405,6 +405,8 @@ namespace ZalriNix
                         library.RegisterSystemFileWatch();
                         mWatchEvents.DoEvent_LibraryUpdated(library);
                     }
+                    else
+                        library = null;
                 }
             }
             return library;
