@@ -102,6 +102,7 @@ namespace CalveRen
 			banner.Refresh();
 
 			Utils_Registry.SaveInstallPath();
+			mStartAtLogonMenuItem.Checked = Utils_Registry.IsAutoStart();
 			LoadInstallDate();
 
 			PluginManager.Instance.LoadPlugins(this);

@@ -19,9 +19,9 @@ namespace CalveRen.Utilities
 
             try
             {
-                // Opened writable; if this throws, the Run key is left untouched and the method
-                // returns quietly.
-                Run_Key = HKCU.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
+                // Opened writable, and made when the profile has none yet; if this throws, the Run
+                // key is left untouched and the method returns quietly.
+                Run_Key = HKCU.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run");
             }
             catch
             {
@@ -49,6 +49,33 @@ namespace CalveRen.Utilities
                 HKCU.Close();
             }
 
+        }
+
+        /// <summary>
+        /// True when a Run value starts this executable, as AutoStart(true) stores it; a missing
+        /// key or any failure reads as false.
+        /// </summary>
+        public static bool IsAutoStart()
+        {
+            try
+            {
+                using (RegistryKey Run_Key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
+                {
+                    if (Run_Key != null)
+                    {
+                        foreach (string name in Run_Key.GetValueNames())
+                        {
+                            if (System.Windows.Forms.Application.ExecutablePath.Equals(Run_Key.GetValue(name)))
+                                return true;
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                ZalriNix.TraceMessage.TraceLevel3("Could not read the AutoStart reg key", e.Message);
+            }
+            return false;
         }
 
         #endregion
