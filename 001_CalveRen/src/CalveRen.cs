@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 
 using CalveRen.Forms;
@@ -298,6 +299,7 @@ namespace CalveRen
 
 		private void NewWatch(Library library, string fullFilename)
 		{
+			bool isNewContainer = !Directory.Exists(Path.Combine(library.Location, RevisionFilename.GenerateLibraryWatchContainer(fullFilename)));
 			WatchItem watchItem = WatchItem.CreateWatchItem(library, fullFilename, "");
 			if (watchItem != null)
 			{
@@ -308,6 +310,12 @@ namespace CalveRen
 					// The files already there get their first revision.
 					if (watchItem.CreateInitialVersionDetection)
 						watchItem.GetRootFolder().UpdateRevisions();
+				}
+				else if (isNewContainer)
+				{
+					// CreateWatchItem has already saved Watch.Info, which would load the watch at the next
+					// start. A container there before (backups of a watch on the same path) is kept.
+					FileIO.DeleteDirectory(watchItem.GetLocationWithinLibrary());
 				}
 			}
 		}
