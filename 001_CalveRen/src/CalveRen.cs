@@ -85,7 +85,13 @@ namespace CalveRen
 			mTraceListener = new FHTraceListener();
 			mTraceListener.event_TraceWriteLine += TraceListener_TraceWriteLine;
 			Trace.Listeners.Add(mTraceListener);
+		}
 
+		#region Start and close
+		private void CalveRen_Load(object sender, EventArgs e)
+		{
+			// The panel is made once the main window has loaded, so the main window comes first in
+			// Application.OpenForms, where AdBubble finds it.
 			mWatchFullListForm = new WatchFullListForm(this);
 			mWatchFullListForm.TopLevel = false;
 			mWatchFullListForm.FormBorderStyle = FormBorderStyle.None;
@@ -93,11 +99,7 @@ namespace CalveRen
 			this.Controls.Add(mWatchFullListForm);
 			this.Controls.SetChildIndex(mWatchFullListForm, 0);
 			mWatchFullListForm.Show();
-		}
 
-		#region Start and close
-		private void CalveRen_Load(object sender, EventArgs e)
-		{
 			BannerForm banner = new BannerForm();
 			banner.Show();
 			banner.Refresh();
