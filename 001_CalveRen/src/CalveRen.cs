@@ -90,7 +90,13 @@ namespace CalveRen
 			mTraceListener = new FHTraceListener();
 			mTraceListener.event_TraceWriteLine += TraceListener_TraceWriteLine;
 			Trace.Listeners.Add(mTraceListener);
+		}
 
+		#region Start and close
+		private void CalveRen_Load(object sender, EventArgs e)
+		{
+			// The panel is made once the main window has loaded, so the main window comes first in
+			// Application.OpenForms, where AdBubble finds it.
 			mWatchFullListForm = new WatchFullListForm(this);
 			mWatchFullListForm.TopLevel = false;
 			mWatchFullListForm.FormBorderStyle = FormBorderStyle.None;
@@ -98,16 +104,13 @@ namespace CalveRen
 			this.Controls.Add(mWatchFullListForm);
 			this.Controls.SetChildIndex(mWatchFullListForm, 0);
 			mWatchFullListForm.Show();
-		}
 
-		#region Start and close
-		private void CalveRen_Load(object sender, EventArgs e)
-		{
 			BannerForm banner = new BannerForm();
 			banner.Show();
 			banner.Refresh();
 
 			Utils_Registry.SaveInstallPath();
+			mStartAtLogonMenuItem.Checked = Utils_Registry.IsAutoStart();
 			LoadInstallDate();
 
 			PluginManager.Instance.LoadPlugins(this);
@@ -303,6 +306,7 @@ namespace CalveRen
 
 		private void NewWatch(Library library, string fullFilename)
 		{
+			bool isNewContainer = !Directory.Exists(Path.Combine(library.Location, RevisionFilename.GenerateLibraryWatchContainer(fullFilename)));
 			WatchItem watchItem = WatchItem.CreateWatchItem(library, fullFilename, "");
 			if (watchItem != null)
 			{
@@ -313,6 +317,12 @@ namespace CalveRen
 					// The files already there get their first revision.
 					if (watchItem.CreateInitialVersionDetection)
 						watchItem.GetRootFolder().UpdateRevisions();
+				}
+				else if (isNewContainer)
+				{
+					// CreateWatchItem has already saved Watch.Info, which would load the watch at the next
+					// start. A container there before (backups of a watch on the same path) is kept.
+					FileIO.DeleteDirectory(watchItem.GetLocationWithinLibrary());
 				}
 			}
 		}
