@@ -79,6 +79,48 @@ namespace Tests
 			WELRINOR_Ini libraries = new WELRINOR_Ini(LibraryManager.BuildDefaultPreferenceFilename("Libraries.Info"));
 			Assert.True(libraries.KeyExist("Libraries", location));
 		}
+
+		[Fact]
+		public void NewWatch_OnAWatchedPathIsRefused_AndCancelOverKeptBackupsLeavesNoWatchInfo()
+		{
+			s.SelectWatch();
+			File.WriteAllText(s.WatchedFile, "kept");
+			Assert.True(Scratch.WaitFor(delegate { return s.List.Items.Count > 0; }), "no revision");
+			string revision = ((Revision)s.List.Items[0].Tag).RevisionFilename.FullFilename;
+			WatchItem watch = (WatchItem)s.Tree.SelectedNode.Tag;
+			Library library = watch.GetLibrary();
+			string info = WatchItem.GenerateWatchInfoFilename(watch.GetLocationWithinLibrary());
+			string infoBefore = File.ReadAllText(info);
+			List<string> messages = new List<string>();
+			int newWatchForms = 0;
+			using (MainWindowScratch.Answer<NewWatchForm>(delegate(NewWatchForm form)
+			{
+				newWatchForms++;
+				((Button)form.CancelButton).PerformClick();
+			}))
+			{
+				using (MainWindowScratch.Answer<CyroRen.Forms.WELRINORResponse>(delegate(CyroRen.Forms.WELRINORResponse dialog)
+				{
+					messages.Add(MainWindowScratch.Texts(dialog));
+					((Button)dialog.AcceptButton).PerformClick();
+				}))
+					s.NewWatch(library, watch.FullFilename);
+
+				Assert.Contains("Watch already added within the system", Assert.Single(messages));
+				Assert.Equal(0, newWatchForms);
+				Assert.Equal(infoBefore, File.ReadAllText(info));
+				Assert.Single(library.GetWatchItems());
+
+				// Removed with its backups kept, then watched again and cancelled: the backups stay, the watch does not.
+				using (Scratch.Answer("&No", new List<string>()))
+					Assert.True(ZalriNix.Utilities.DeleteObject(watch));
+				s.NewWatch(library, watch.FullFilename);
+			}
+			Assert.Equal(1, newWatchForms);
+			Assert.False(File.Exists(info));
+			Assert.Equal("kept", File.ReadAllText(revision));
+			Assert.Empty(Library.Load(new LibraryManager(), library.Location).GetWatchItems());
+		}
 	}
 
 	/// <summary>
@@ -154,6 +196,12 @@ namespace Tests
 			string[] rows = List.Items.Cast<ListViewItem>().Select(row => File.ReadAllText(((Revision)row.Tag).RevisionFilename.FullFilename)).ToArray();
 			Assert.True(found != null && rows.Length == count, "rows: " + string.Join(", ", rows) + "; wanted " + count + " with " + text);
 			return found;
+		}
+
+		/// <summary>The main window's NewWatch, as File > New Folder Watch... calls it once the folder is chosen.</summary>
+		public void NewWatch(Library library, string fullFilename)
+		{
+			typeof(global::CalveRen.CalveRen).GetMethod("NewWatch", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Main, new object[] { library, fullFilename });
 		}
 
 		public void ClickMainMenu(string text)

@@ -306,6 +306,11 @@ namespace CalveRen
 
 		private void NewWatch(Library library, string fullFilename)
 		{
+			if (library.GetWatchItem(fullFilename) != null)
+			{
+				MWResponse.TellMessage("Add Watch", "Watch already added within the system", fullFilename);
+				return;
+			}
 			bool isNewContainer = !Directory.Exists(Path.Combine(library.Location, RevisionFilename.GenerateLibraryWatchContainer(fullFilename)));
 			WatchItem watchItem = WatchItem.CreateWatchItem(library, fullFilename, "");
 			if (watchItem != null)
@@ -318,12 +323,12 @@ namespace CalveRen
 					if (watchItem.CreateInitialVersionDetection)
 						watchItem.GetRootFolder().UpdateRevisions();
 				}
+				// CreateWatchItem has already saved Watch.Info, which would load the watch at the next
+				// start. A container there before (kept backups of a watch on the same path) keeps them.
 				else if (isNewContainer)
-				{
-					// CreateWatchItem has already saved Watch.Info, which would load the watch at the next
-					// start. A container there before (backups of a watch on the same path) is kept.
 					FileIO.DeleteDirectory(watchItem.GetLocationWithinLibrary());
-				}
+				else
+					FileIO.DeleteFile(WatchItem.GenerateWatchInfoFilename(watchItem.GetLocationWithinLibrary()));
 			}
 		}
 

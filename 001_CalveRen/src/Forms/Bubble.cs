@@ -66,6 +66,9 @@ namespace CalveRen.Forms
 		{
 			BubbleAnimator.Instance.RemoveBubble(this);
 			Close();
+			// Mono refuses the close while a modal dialog runs, so the bubble is disposed instead.
+			if (!IsDisposed)
+				Dispose();
 			return true;
 		}
 

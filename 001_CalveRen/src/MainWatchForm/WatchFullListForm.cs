@@ -617,7 +617,12 @@ namespace CalveRen.MainWatchForm
                 libraryNode.Nodes.Add(watchNode);
                 libraryNode.Expand();
             }
+            // Clearing the nodes lets Mono select a neighbour; the object selected before gets its new node.
+            object selected = mSelectedObject;
             FillWatchNode(watchNode, watchItem);
+            TreeNode selectedNode = selected == null ? null : FindNode(mTreeView.Nodes, selected);
+            if (selectedNode != null)
+                mTreeView.SelectedNode = selectedNode;
         }
 
         private bool IsInLibrary(WatchItem watchItem)

@@ -110,6 +110,8 @@ namespace CyroRen.Utilities
                 try
                 {
           processUpdateInstaller.Start();
+          // Read once a modal update dialog has returned: an exit from inside it ends only its loop.
+          TerminateApplication = true;
           Application.Exit();
 
           return true;
