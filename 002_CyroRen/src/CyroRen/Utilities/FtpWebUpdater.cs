@@ -110,9 +110,11 @@ namespace CyroRen.Utilities
                 try
                 {
           processUpdateInstaller.Start();
-          // Read once a modal update dialog has returned: an exit from inside it ends only its loop.
-          TerminateApplication = true;
-          Application.Exit();
+          // An exit inside the modal dialog of the check at start would end only the dialog's loop: the
+          // dialog is closed and the worker's completed handler exits once it has returned.
+          TerminateApplication = !webUpdate.ShowUpdateWindow;
+          if (!TerminateApplication)
+            Application.Exit();
 
           return true;
         }

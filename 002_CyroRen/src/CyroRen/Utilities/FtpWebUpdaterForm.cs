@@ -180,7 +180,8 @@ namespace CyroRen.Utilities
 
 		private void mInstallButton_Click(object sender, EventArgs e)
 		{
-			FtpWebUpdater.InstallNewLocalUpdates(true);
+			if (FtpWebUpdater.InstallNewLocalUpdates(true) && Modal)
+				Close();
 		}
 
 		private void mCloseButton_Click(object sender, EventArgs e)
