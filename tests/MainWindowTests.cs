@@ -121,6 +121,27 @@ namespace Tests
 			Assert.Equal("kept", File.ReadAllText(revision));
 			Assert.Empty(Library.Load(new LibraryManager(), library.Location).GetWatchItems());
 		}
+
+		[Fact]
+		public void WatchThisFileType_ReloadsTheWatchAndTheSelectedDocumentStaysSelected()
+		{
+			s.SelectWatch();
+			TreeNode watchNode = s.Tree.SelectedNode;
+			File.WriteAllText(Path.Combine(Path.GetDirectoryName(s.WatchedFile), "b.txt"), "b");
+			File.WriteAllText(s.WatchedFile, "a");
+			Assert.True(Scratch.WaitFor(delegate { return watchNode.Nodes.Count == 2; }), "no nodes for a.txt and b.txt");
+			TreeNode node = watchNode.Nodes.Cast<TreeNode>().First(n => n.Text == "a.txt");
+			s.Tree.SelectedNode = node;
+			Document before = (Document)node.Tag;
+			Assert.True(Scratch.WaitFor(delegate { return s.List.Items.Cast<ListViewItem>().Any(row => row.Tag is Revision); }), "no revision of a.txt");
+
+			ZalriNix.Utilities.WatchThisFileType(before);
+
+			// The reload makes new objects; the tree is filled again and the new a.txt is selected.
+			Assert.True(Scratch.WaitFor(delegate { return s.Tree.SelectedNode != null && s.Tree.SelectedNode.Tag != before; }), "nothing selected again");
+			Assert.True(before.Equals(s.Tree.SelectedNode.Tag), "selected: " + s.Tree.SelectedNode.Text);
+			Assert.Equal("a", File.ReadAllText(((Revision)s.List.Items.Cast<ListViewItem>().Single(row => row.Tag is Revision).Tag).RevisionFilename.FullFilename));
+		}
 	}
 
 	/// <summary>

@@ -176,6 +176,23 @@ namespace CalveRen.MainWatchForm
             return null;
         }
 
+        /// <summary>
+        /// The node of the document or subfolder with the same path as obj (see Document.Equals).
+        /// </summary>
+        private TreeNode FindSameNode(TreeNodeCollection nodes, object obj)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                Subfolder subfolder = node.Tag as Subfolder;
+                if (subfolder != null && obj is Subfolder ? string.Compare(subfolder.FullPath, ((Subfolder)obj).FullPath, true) == 0 : obj.Equals(node.Tag))
+                    return node;
+                TreeNode found = FindSameNode(node.Nodes, obj);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
         private void RemoveNode(object obj)
         {
             TreeNode node = FindNode(mTreeView.Nodes, obj);
@@ -617,12 +634,19 @@ namespace CalveRen.MainWatchForm
                 libraryNode.Nodes.Add(watchNode);
                 libraryNode.Expand();
             }
-            // Clearing the nodes lets Mono select a neighbour; the object selected before gets its new node.
+            // Clearing the nodes lets Mono select a neighbour, and a reload of the watch makes new objects:
+            // the node of the object selected before, or of its new object, is selected again.
             object selected = mSelectedObject;
             FillWatchNode(watchNode, watchItem);
-            TreeNode selectedNode = selected == null ? null : FindNode(mTreeView.Nodes, selected);
+            TreeNode selectedNode = selected == null ? null : FindNode(mTreeView.Nodes, selected) ?? FindSameNode(watchNode.Nodes, selected);
             if (selectedNode != null)
                 mTreeView.SelectedNode = selectedNode;
+            else if (mSelectedObject != null)
+            {
+                // The selection has no node any more: as in RemoveNode, the revision list is emptied.
+                mSelectedObject = null;
+                mMain.DoObjectSelected(this, null);
+            }
         }
 
         private bool IsInLibrary(WatchItem watchItem)
