@@ -165,28 +165,19 @@ namespace CalveRen.MainWatchForm
 
         private TreeNode FindNode(TreeNodeCollection nodes, object obj)
         {
-            foreach (TreeNode node in nodes)
-            {
-                if (node.Tag == obj)
-                    return node;
-                TreeNode found = FindNode(node.Nodes, obj);
-                if (found != null)
-                    return found;
-            }
-            return null;
+            return FindNode(nodes, delegate(object tag) { return tag == obj; });
         }
 
         /// <summary>
-        /// The node of the document or subfolder with the same path as obj (see Document.Equals).
+        /// The first node, depth first, whose object matches.
         /// </summary>
-        private TreeNode FindSameNode(TreeNodeCollection nodes, object obj)
+        private TreeNode FindNode(TreeNodeCollection nodes, Predicate<object> match)
         {
             foreach (TreeNode node in nodes)
             {
-                Subfolder subfolder = node.Tag as Subfolder;
-                if (subfolder != null && obj is Subfolder ? string.Compare(subfolder.FullPath, ((Subfolder)obj).FullPath, true) == 0 : obj.Equals(node.Tag))
+                if (match(node.Tag))
                     return node;
-                TreeNode found = FindSameNode(node.Nodes, obj);
+                TreeNode found = FindNode(node.Nodes, match);
                 if (found != null)
                     return found;
             }
@@ -638,7 +629,11 @@ namespace CalveRen.MainWatchForm
             // the node of the object selected before, or of its new object, is selected again.
             object selected = mSelectedObject;
             FillWatchNode(watchNode, watchItem);
-            TreeNode selectedNode = selected == null ? null : FindNode(mTreeView.Nodes, selected) ?? FindSameNode(watchNode.Nodes, selected);
+            TreeNode selectedNode = selected == null ? null : FindNode(mTreeView.Nodes, selected) ?? FindNode(watchNode.Nodes, delegate(object tag)
+            {
+                // A document or subfolder with the same path (see Document.Equals).
+                return tag is Subfolder && selected is Subfolder ? string.Compare(((Subfolder)tag).FullPath, ((Subfolder)selected).FullPath, true) == 0 : selected.Equals(tag);
+            });
             if (selectedNode != null)
                 mTreeView.SelectedNode = selectedNode;
             else if (mSelectedObject != null)
