@@ -142,6 +142,22 @@ namespace Tests
 			Assert.True(before.Equals(s.Tree.SelectedNode.Tag), "selected: " + s.Tree.SelectedNode.Text);
 			Assert.Equal("a", File.ReadAllText(((Revision)s.List.Items.Cast<ListViewItem>().Single(row => row.Tag is Revision).Tag).RevisionFilename.FullFilename));
 		}
+
+		[Fact]
+		public void Rename_UnderTheSelectedWatch_ListsEachRevisionOnceUnderTheNewName()
+		{
+			s.SelectWatch();
+			s.WriteAndWaitForRows("first", 1);
+			s.WriteAndWaitForRows("second", 2);
+
+			// mv renames in place (the watcher reports Renamed); File.Move links and unlinks here.
+			Process.Start("mv", s.WatchedFile + " " + Path.Combine(Path.GetDirectoryName(s.WatchedFile), "a2.txt")).WaitForExit();
+
+			Assert.True(Scratch.WaitFor(delegate { return s.List.Groups.Count == 1 && s.List.Groups[0].Header == "a2.txt"; }), "groups: " + string.Join(",", s.List.Groups.Cast<ListViewGroup>().Select(g => g.Header + g.Items.Count)));
+			Stopwatch pause = Stopwatch.StartNew();
+			Scratch.WaitFor(delegate { return pause.ElapsedMilliseconds > 1000; });
+			Assert.Equal(new[] { "first", "second" }, s.List.Items.Cast<ListViewItem>().Select(row => File.ReadAllText(((Revision)row.Tag).RevisionFilename.FullFilename)).OrderBy(text => text));
+		}
 	}
 
 	/// <summary>

@@ -133,7 +133,9 @@ namespace CalveRen
 
 		private void UpdateCheck_Completed(object sender, RunWorkerCompletedEventArgs e)
 		{
-			NewsForm.NewsCheck();
+			// A start that ends in an install leaves the news for the next start.
+			if (!FtpWebUpdater.TerminateApplication)
+				NewsForm.NewsCheck();
 		}
 
 		private void CalveRen_FormClosing(object sender, FormClosingEventArgs e)

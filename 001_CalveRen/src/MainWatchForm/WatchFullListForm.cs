@@ -193,6 +193,8 @@ namespace CalveRen.MainWatchForm
             // A removed selection empties the revision list.
             if (mSelectedObject != null && FindNode(mTreeView.Nodes, mSelectedObject) == null)
             {
+                // Mono leaves a neighbour highlighted, whose click would then raise no AfterSelect.
+                mTreeView.SelectedNode = null;
                 mSelectedObject = null;
                 mMain.DoObjectSelected(this, null);
             }
@@ -634,11 +636,15 @@ namespace CalveRen.MainWatchForm
                 // A document or subfolder with the same path (see Document.Equals).
                 return tag is Subfolder && selected is Subfolder ? string.Compare(((Subfolder)tag).FullPath, ((Subfolder)selected).FullPath, true) == 0 : selected.Equals(tag);
             });
-            if (selectedNode != null)
+            // The watch's own node stays selected and raises no AfterSelect: its documents are listed again here.
+            if (selectedNode == watchNode)
+                mMain.DoObjectSelected(this, selected);
+            else if (selectedNode != null)
                 mTreeView.SelectedNode = selectedNode;
             else if (mSelectedObject != null)
             {
                 // The selection has no node any more: as in RemoveNode, the revision list is emptied.
+                mTreeView.SelectedNode = null;
                 mSelectedObject = null;
                 mMain.DoObjectSelected(this, null);
             }

@@ -140,7 +140,11 @@ namespace CyroRen.Utilities
 				// A file found up to date, or whose check failed, gets no progress call; its row shows it here.
 				foreach (ListViewItem item in mFileList.Items)
 					if (((FtpWebUpdateFile)item.Tag).InfoStatus == FtpWebUpdateFile.UpdateStatus.UpToDate)
+					{
+						item.SubItems[1].Text = ((FtpWebUpdateFile)item.Tag).InfoVersion;
+						item.SubItems[2].Text = ((FtpWebUpdateFile)item.Tag).InfoInfo;
 						item.SubItems[3].Text = FtpWebUpdateFile.UpdateStatus.UpToDate.ToString();
+					}
 			}
 			Refresh();
 		}
