@@ -190,14 +190,19 @@ namespace CalveRen.MainWatchForm
             if (node != null)
                 node.Remove();
 
-            // A removed selection empties the revision list.
             if (mSelectedObject != null && FindNode(mTreeView.Nodes, mSelectedObject) == null)
-            {
-                // Mono leaves a neighbour highlighted, whose click would then raise no AfterSelect.
-                mTreeView.SelectedNode = null;
-                mSelectedObject = null;
-                mMain.DoObjectSelected(this, null);
-            }
+                ClearSelection();
+        }
+
+        /// <summary>
+        /// A selection with no node any more: no node stays selected (Mono leaves a neighbour highlighted,
+        /// whose click would then raise no AfterSelect) and the revision list is emptied.
+        /// </summary>
+        private void ClearSelection()
+        {
+            mTreeView.SelectedNode = null;
+            mSelectedObject = null;
+            mMain.DoObjectSelected(this, null);
         }
 
         private void TreeView_AfterSelect(object sender, TreeViewEventArgs e)
@@ -642,12 +647,7 @@ namespace CalveRen.MainWatchForm
             else if (selectedNode != null)
                 mTreeView.SelectedNode = selectedNode;
             else if (mSelectedObject != null)
-            {
-                // The selection has no node any more: as in RemoveNode, the revision list is emptied.
-                mTreeView.SelectedNode = null;
-                mSelectedObject = null;
-                mMain.DoObjectSelected(this, null);
-            }
+                ClearSelection();
         }
 
         private bool IsInLibrary(WatchItem watchItem)

@@ -111,11 +111,7 @@ namespace CyroRen.Utilities
 			foreach (ListViewItem item in mFileList.Items)
 			{
 				if (item.Tag == file)
-				{
-					item.SubItems[1].Text = file.InfoVersion;
-					item.SubItems[2].Text = file.InfoInfo;
-					item.SubItems[3].Text = message;
-				}
+					UpdateRow(item, message);
 			}
 			mProgress.Value = Math.Max(mProgress.Minimum, Math.Min(mProgress.Maximum, percentageComplete));
 			mStatus.Text = message;
@@ -140,13 +136,20 @@ namespace CyroRen.Utilities
 				// A file found up to date, or whose check failed, gets no progress call; its row shows it here.
 				foreach (ListViewItem item in mFileList.Items)
 					if (((FtpWebUpdateFile)item.Tag).InfoStatus == FtpWebUpdateFile.UpdateStatus.UpToDate)
-					{
-						item.SubItems[1].Text = ((FtpWebUpdateFile)item.Tag).InfoVersion;
-						item.SubItems[2].Text = ((FtpWebUpdateFile)item.Tag).InfoInfo;
-						item.SubItems[3].Text = FtpWebUpdateFile.UpdateStatus.UpToDate.ToString();
-					}
+						UpdateRow(item, FtpWebUpdateFile.UpdateStatus.UpToDate.ToString());
 			}
 			Refresh();
+		}
+
+		/// <summary>
+		/// The row shows its file's version and info as read, and the status given.
+		/// </summary>
+		private static void UpdateRow(ListViewItem item, string status)
+		{
+			FtpWebUpdateFile file = (FtpWebUpdateFile)item.Tag;
+			item.SubItems[1].Text = file.InfoVersion;
+			item.SubItems[2].Text = file.InfoInfo;
+			item.SubItems[3].Text = status;
 		}
 
 		/// <summary>
