@@ -1023,9 +1023,9 @@ namespace ZalriNix
                     // Stored as a path relative to the watch root without leading or trailing
                     // separators, e.g. "C:\W" and "C:\W\a\b" give "a\b".
                     string folder = subFolder.FullPath.Substring(watch.WatchPath.Length).Trim(Path.DirectorySeparatorChar);
+                    subFolder.DeleteFolder();
                     // Rules form a comma list; an empty list gains a leading comma.
                     watch.IgnoreFolders += "," + folder;
-                    subFolder.DeleteFolder();
                 }
             }
         }
