@@ -421,7 +421,10 @@ namespace Tests
 			List<Revision> revisions = null;
 			Assert.True(WaitFor(delegate
 			{
-				Document document = watch.GetDocument(file);
+				Document document;
+				// The engine's thread may be adding a document to the list this one walks.
+				try { document = watch.GetDocument(file); }
+				catch (InvalidOperationException) { return false; }
 				revisions = document == null ? null : document.GetRevisions();
 				return revisions != null && revisions.Count == count;
 			}), "no revision " + count + " of " + file);
