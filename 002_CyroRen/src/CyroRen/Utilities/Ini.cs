@@ -14,6 +14,9 @@ namespace CyroRen.Utilities
 	{
 		public string mFilename;
 		public ArrayList mSections;
+		// Engine threads read and write the same files; like the system's profile calls, one file
+		// access at a time, so none meets another's open handle.
+		private static readonly object mFileLock = new object();
 
 		public Ini()
 		{
@@ -34,7 +37,10 @@ namespace CyroRen.Utilities
 
 			IniSection section = null;
 			string comment = null;
-			foreach (string rawLine in File.ReadAllLines(filename, Encoding.Default))
+			string[] lines;
+			lock (mFileLock)
+				lines = File.ReadAllLines(filename, Encoding.Default);
+			foreach (string rawLine in lines)
 			{
 				string line = rawLine.Trim();
 				if (line.Length == 0)
@@ -177,7 +183,8 @@ namespace CyroRen.Utilities
 			string folder = Path.GetDirectoryName(filename);
 			if (folder.Length > 0 && !Directory.Exists(folder))
 				Directory.CreateDirectory(folder);
-			File.WriteAllText(filename, text.ToString(), Encoding.Default);
+			lock (mFileLock)
+				File.WriteAllText(filename, text.ToString(), Encoding.Default);
 			mFilename = filename;
 		}
 	}
