@@ -44,7 +44,7 @@ namespace Tests
 			string name = "UpdTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
 			ServeUpdate(name, "1.2.0", "Binary update", DateTime.UtcNow);
 
-			FtpWebUpdater.CheckForUpdates(new List<string> { name + ".dll" }, true);
+			NoMessage(delegate { FtpWebUpdater.CheckForUpdates(new List<string> { name + ".dll" }, true); });
 
 			FtpWebUpdaterForm form = DialogAnswerer.FindOpenForm<FtpWebUpdaterForm>();
 			Assert.NotNull(form);
@@ -54,7 +54,7 @@ namespace Tests
 			FtpWebUpdateFile file = (FtpWebUpdateFile)item.Tag;
 			Assert.Equal(FtpWebUpdateFile.UpdateStatus.UpdateAvailable, file.InfoStatus);
 
-			DialogAnswerer.FindButton(form, "&Download").PerformClick();
+			NoMessage(DialogAnswerer.FindButton(form, "&Download").PerformClick);
 
 			string extracted = Path.Combine(mUpdatePath, "FHRoot", name + ".dll");
 			Assert.True(File.Exists(extracted), extracted);
@@ -131,7 +131,7 @@ namespace Tests
 			File.WriteAllText(infoFile, "[DownloadInfo]\r\nName=News\r\nVersion=1\r\nInfo=News\r\nDate=" + date.ToFileTimeUtc() +
 				"\r\nSource=FileHamsterNews.zip\r\nTarget=FileHamsterNews.zip\r\nAutoInstall=True\r\n");
 
-			FtpWebUpdater.CheckForUpdates(new List<string> { "FileHamsterNews.rtf" }, true);
+			NoMessage(delegate { FtpWebUpdater.CheckForUpdates(new List<string> { "FileHamsterNews.rtf" }, true); });
 			DialogAnswerer.FindOpenForm<FtpWebUpdaterForm>().Close();
 			Assert.True(File.Exists(Path.Combine(mUpdatePath, "FileHamsterNews.rtf")));
 
@@ -146,11 +146,24 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// Runs a step that should show no message; one shown (a failed check or download) is answered,
+		/// so the test fails instead of waiting on it.
+		/// </summary>
+		private static void NoMessage(Action step)
+		{
+			using (DialogAnswerer answer = DialogAnswerer.MessageDialogs("OK"))
+			{
+				step();
+				Assert.Empty(answer.Answered);
+			}
+		}
+
+		/// <summary>
 		/// Checks one file with the update window shown and gives the version the window lists.
 		/// </summary>
 		private string Check(string name)
 		{
-			FtpWebUpdater.CheckForUpdates(new List<string> { name + ".dll" }, true);
+			NoMessage(delegate { FtpWebUpdater.CheckForUpdates(new List<string> { name + ".dll" }, true); });
 			FtpWebUpdaterForm form = DialogAnswerer.FindOpenForm<FtpWebUpdaterForm>();
 			string version = FindItem(form, name).SubItems[1].Text;
 			form.Close();
