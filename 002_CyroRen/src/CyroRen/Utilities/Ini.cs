@@ -14,9 +14,6 @@ namespace CyroRen.Utilities
 	{
 		public string mFilename;
 		public ArrayList mSections;
-		// Engine threads read and write the same files; like the system's profile calls, one file
-		// access at a time, so none meets another's open handle.
-		private static readonly object mFileLock = new object();
 
 		public Ini()
 		{
@@ -38,8 +35,10 @@ namespace CyroRen.Utilities
 			IniSection section = null;
 			string comment = null;
 			string[] lines;
-			lock (mFileLock)
-				lines = File.ReadAllLines(filename, Encoding.Default);
+			// Engine threads read and write the same files at once; as with the system's profile calls,
+			// neither side's open file turns the other away.
+			using (StreamReader reader = new StreamReader(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.Default))
+				lines = reader.ReadToEnd().Split('\n');
 			foreach (string rawLine in lines)
 			{
 				string line = rawLine.Trim();
@@ -183,8 +182,8 @@ namespace CyroRen.Utilities
 			string folder = Path.GetDirectoryName(filename);
 			if (folder.Length > 0 && !Directory.Exists(folder))
 				Directory.CreateDirectory(folder);
-			lock (mFileLock)
-				File.WriteAllText(filename, text.ToString(), Encoding.Default);
+			using (StreamWriter writer = new StreamWriter(new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.ReadWrite), Encoding.Default))
+				writer.Write(text.ToString());
 			mFilename = filename;
 		}
 	}
