@@ -50,17 +50,17 @@ namespace ZalriNix
                 {
                     mQueue.Enqueue( data );
                 }
-            }
 
-            // is the worker already processing the queue?
-            if( bStartJob || mWorker == null )
-            {
-                // create the thread
-                mWorker = new BackgroundWorker();
-                mWorker.DoWork += mDoWork;
-                mWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler( WorkerComplete );
-                mWorker.WorkerSupportsCancellation = true;
-                mWorker.RunWorkerAsync( this );
+                // is the worker already processing the queue?
+                if( bStartJob || mWorker == null )
+                {
+                    // create the thread
+                    mWorker = new BackgroundWorker();
+                    mWorker.DoWork += mDoWork;
+                    mWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler( WorkerComplete );
+                    mWorker.WorkerSupportsCancellation = true;
+                    mWorker.RunWorkerAsync( this );
+                }
             }
         }
 

@@ -14,6 +14,9 @@ namespace CyroRen.Utilities
 	{
 		public string mFilename;
 		public ArrayList mSections;
+		// Engine threads read and write the same files at once; as with the system's profile calls, a
+		// read sees a whole save, and neither side's open file turns the other away.
+		private static readonly object mFileLock = new object();
 
 		public Ini()
 		{
@@ -35,8 +38,7 @@ namespace CyroRen.Utilities
 			IniSection section = null;
 			string comment = null;
 			string[] lines;
-			// Engine threads read and write the same files at once; as with the system's profile calls,
-			// neither side's open file turns the other away.
+			lock (mFileLock)
 			using (StreamReader reader = new StreamReader(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.Default))
 				lines = reader.ReadToEnd().Split('\n');
 			foreach (string rawLine in lines)
@@ -182,6 +184,7 @@ namespace CyroRen.Utilities
 			string folder = Path.GetDirectoryName(filename);
 			if (folder.Length > 0 && !Directory.Exists(folder))
 				Directory.CreateDirectory(folder);
+			lock (mFileLock)
 			using (StreamWriter writer = new StreamWriter(new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.ReadWrite), Encoding.Default))
 				writer.Write(text.ToString());
 			mFilename = filename;
