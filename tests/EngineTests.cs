@@ -207,6 +207,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void IgnoreThisFileType_OfAFileWithoutExtensionIgnoresAndRemovesOnlyThatFile()
+		{
+			WatchItem watch = s.Watch();
+			string readme = s.Write("README", "r");
+			string text = s.Write("a.txt", "t");
+			s.WaitForRevisions(watch, readme, 1);
+			s.WaitForRevisions(watch, text, 1);
+
+			using (DialogAnswerer.MessageDialogs("Yes"))
+				Utilities.IgnoreThisFileType(watch.GetDocument(readme));
+
+			Assert.False(watch.IsIncludedFile(readme));
+			Assert.True(watch.IsIncludedFile(text));
+			Assert.Single(watch.GetDocument(text).GetRevisions());
+		}
+
+		[Fact]
 		public void ChangeWhileTheLibraryIsOffline_IsSkippedWithTheUpgradeMessage_AndTheRemountKeepsOneWatch()
 		{
 			WatchItem watch = s.Watch();
@@ -340,6 +357,16 @@ namespace Tests
 			Assert.Equal("*.bak", loaded.IgnoreFilePatterns);
 			Assert.Equal("*.new", loaded.GetLibrary().IgnoreFilePatterns);
 			Assert.Equal("", loaded.GetLibraryManager().IgnoreFilePatterns);
+
+			// An own value replaces the inherited one also when either of them is null.
+			InheritedOption<string> root = new InheritedOption<string>(null);
+			InheritedOption<string> option = new InheritedOption<string>(root);
+			option.Value = "own";
+			Assert.Equal("own", option.Value);
+			root.Value = "root";
+			option.Value = null;
+			Assert.False(option.Inherited);
+			Assert.Null(option.Value);
 		}
 
 		[Fact]
@@ -350,6 +377,8 @@ namespace Tests
 			Assert.Equal(s.Watched, Utilities.GetOriginalFilename(container));
 			Assert.Equal(Path.Combine(s.Watched, "sub", "a.txt"), Utilities.GetOriginalDocumentFilename(Path.Combine(container, "sub", "a.txt.DocumentInfo")));
 			Assert.Equal(Path.Combine(s.Watched, "a.txt"), Utilities.GetOriginalDocumentFilename(Path.Combine(container, "a.txt{Rev 2020;01;02 03;04;05 AM}.txt")));
+			// A watch on a network share keeps the subfolder too.
+			Assert.Equal("//srv/share/w/sub/a.txt", Utilities.GetOriginalDocumentFilename(Path.Combine(s.LibPath, "~~srv~share~w", "sub", "a.txt.DocumentInfo")));
 		}
 
 		[Fact]

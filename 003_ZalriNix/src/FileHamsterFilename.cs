@@ -70,13 +70,15 @@ namespace ZalriNix
 
         /// <summary>
         /// True when the file lies below a subfolder of its watch folder rather than directly in
-        /// it. Any exception, including one from a path with no watch folder, gives false.
+        /// it. A path with no watch folder, or any exception, gives false.
         /// </summary>
         internal static bool IsWithinSubFolder(string optionsFilename)
         {
             try
             {
                 string watchRoot = FileHamsterFilename.GetWatchIOPath(optionsFilename);
+                if (watchRoot.Length == 0)
+                    return false;
                 string s = optionsFilename.Substring(watchRoot.Length);
                 string r = s.Substring(0, s.LastIndexOf("\\"));
                 return r.Length > 0;

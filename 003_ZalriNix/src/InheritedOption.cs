@@ -68,11 +68,11 @@ namespace ZalriNix
             mInherited = true;
             if (mInheritedParent != null)
             {
-                if (string.Compare(value.ToString(), "Inherit", true) == 0 || string.Compare(value.ToString(), "Inherited", true) == 0)
+                if (string.Compare(Convert.ToString(value), "Inherit", true) == 0 || string.Compare(Convert.ToString(value), "Inherited", true) == 0)
                 {
                     return;
                 }
-                else if (string.Compare(value.ToString(), GetInheritedValue().ToString(), true) == 0)
+                else if (string.Compare(Convert.ToString(value), Convert.ToString(GetInheritedValue()), true) == 0)
                 {
                     return;
                 }

@@ -856,6 +856,7 @@ namespace ZalriNix
                     "Please wait while FileHamster moves the existing revisions to the new location.",
                     SetRevisionStorageLocation_Worker, revisionsToMove, true);
                 System.Windows.Forms.DialogResult result = dialog.ShowDialog();
+                dialog.Dispose();
             }
         }
 
@@ -904,6 +905,7 @@ namespace ZalriNix
                         "Please wait while FileHamster scan all revisions.",
                         PromptUserToExpireOldRevisions_Worker, null, false);
                     System.Windows.Forms.DialogResult result = dialog.ShowDialog();
+                    dialog.Dispose();
                     // A cancelled scan returns false, but the setting has already been saved by
                     // the caller, so cancelling does not undo the change.
                     if (result == System.Windows.Forms.DialogResult.Cancel)

@@ -296,6 +296,7 @@ namespace ZalriNix
 
                     // AutoWatches are just a , delimited string list, so parse them for the enums
                     string autoWatches = i.GetString( "Library", "AutoWatches", "" );
+                    mAutoWatches.Clear();
                     if( autoWatches.Length > 0 )
                     {
                         string[] autoWatchList = autoWatches.Split( ",".ToCharArray() );

@@ -151,7 +151,8 @@ namespace ZalriNix
 
                     if (keyZero != null)
                     {
-                        return keyZero.GetValue("InstallLocation") as string;
+                        using (keyZero)
+                            return keyZero.GetValue("InstallLocation") as string;
                     }
                 }
                 catch (Exception ex)

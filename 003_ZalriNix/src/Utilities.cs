@@ -1067,12 +1067,13 @@ namespace ZalriNix
             if (doc != null)
             {
                 string extension = Path.GetExtension(doc.SourceFullFilename);
+                // A file with no extension has no type to widen to, so only its own name is ignored.
+                FilePattern pattern = new FilePattern(extension.Length > 0 ? "*" + extension : Path.GetFileName(doc.SourceFullFilename));
 
                 Subfolder subFolder = doc.GetSubfolder();
                 if (subFolder != null)
                 {
-                    // A file with no extension adds "*", which matches every file.
-                    subFolder.IgnoreFilePatterns += ",*" + extension;
+                    subFolder.IgnoreFilePatterns += "," + pattern;
 
                     List<Document> foundDocs = subFolder.GetDocuments();
                     if (foundDocs != null)
@@ -1080,9 +1081,9 @@ namespace ZalriNix
                         string listOfFiles = "";
                         foreach (Document foundDoc in foundDocs)
                         {
-                            // Uses the same extension test as the deletion below, so only files
+                            // Uses the same pattern test as the deletion below, so only files
                             // listed for the user are removed.
-                            if (foundDoc.SourceFullFilename.EndsWith(extension, StringComparison.CurrentCultureIgnoreCase))
+                            if (pattern.IsFilePatternMatch(Path.GetFileName(foundDoc.SourceFullFilename)))
                                 listOfFiles += Path.GetFileName(foundDoc.SourceFullFilename) + "\n";
                         }
 
@@ -1090,7 +1091,7 @@ namespace ZalriNix
                         {
                             foreach (Document foundDoc in foundDocs)
                             {
-                                if (foundDoc.SourceFullFilename.EndsWith(extension, StringComparison.CurrentCultureIgnoreCase))
+                                if (pattern.IsFilePatternMatch(Path.GetFileName(foundDoc.SourceFullFilename)))
                                     foundDoc.DeleteDocument();
                             }
                         }
@@ -1137,7 +1138,7 @@ namespace ZalriNix
                 WatchItem watch = doc.GetWatchItem();
                 if (watch != null)
                 {
-                    watch.IncludeFilePatterns += ",*" + extension;
+                    watch.IncludeFilePatterns += "," + (extension.Length > 0 ? "*" + extension : Path.GetFileName(doc.SourceFullFilename));
                 }
             }
         }
@@ -1394,11 +1395,10 @@ namespace ZalriNix
                     // gives "a".
                     string relativePathAndFile = repositoryNameExtension.Substring(libraryRoot.TrimEnd(Path.DirectorySeparatorChar).Length + 1 + driveName.Length).Trim(Path.DirectorySeparatorChar);
                     library = driveName.Replace('~', Path.DirectorySeparatorChar);
-                    // A name that decodes to a leading "\\" is a UNC share and gets no drive
-                    // colon, nor does a name starting with one "~" (no drive letter, as on Linux);
-                    // otherwise the first character is the drive letter, so "C\Work" becomes
-                    // "C:\Work".
-                    if (driveName.StartsWith("~") && !driveName.StartsWith("~~"))
+                    // A name starting with "~" gets no drive colon: "~~" is a UNC share, one "~"
+                    // has no drive letter (as on Linux); otherwise the first character is the
+                    // drive letter, so "C\Work" becomes "C:\Work".
+                    if (driveName.StartsWith("~"))
                         library = Path.Combine(library, relativePathAndFile);
                     else if (!library.StartsWith(@"\\"))
                     {
@@ -1443,7 +1443,8 @@ namespace ZalriNix
 
                     string templateFile = Path.Combine(GetTemplateFolder(), name + ".info");
 
-                    FileIO.CopyFile(configFile, templateFile, true);
+                    if (!FileIO.CopyFile(configFile, templateFile, true))
+                        MWResponse.TellError("Create Template Failed", configFile);
                 }
             }
             catch

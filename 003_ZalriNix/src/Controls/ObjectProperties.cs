@@ -187,7 +187,8 @@ namespace ZalriNix.Controls
 
 		private void SetPropertyGrid( )
 		{
-			// Every assignment shows the core options, whichever tree node is selected.
+			// Every assignment shows the core options and selects their node.
+			OptionsTreeView.SelectedNode = OptionsTreeView.Nodes["CoreNode"];
 			OptionsPropertyGrid.SelectedObject = mCoreOptions;
 
 			if( mCoreOptions is Library )
