@@ -81,6 +81,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void NewLibraryForm_OkOnTheGivenTexts_GivesThemBack()
+		{
+			string location = Path.Combine(s.Root, "new");
+			NewLibraryForm form = new NewLibraryForm("Default backpak name", location, "Default description");
+			using (MainWindowScratch.Answer<NewLibraryForm>(delegate(NewLibraryForm shown) { ((Button)shown.AcceptButton).PerformClick(); }))
+				Assert.Equal(DialogResult.OK, form.ShowDialog());
+
+			Assert.Equal("Default backpak name", form.LibraryName);
+			Assert.Equal(location, form.LibraryLocation);
+			Assert.Equal("Default description", form.LibraryDescription);
+		}
+
+		[Fact]
 		public void NewWatch_OnAWatchedPathIsRefused_AndCancelOverKeptBackupsLeavesNoWatchInfo()
 		{
 			s.SelectWatch();

@@ -49,12 +49,14 @@ namespace CalveRen
         {
             InitializeComponent();
 
-            // The fields are filled only by the TextChanged handlers, so these assignments are
-            // what seed them. A value equal to a box's current text raises no event and leaves its
-            // field null.
+            // A value equal to a box's current text raises no TextChanged event, so the fields are
+            // seeded from the boxes here and the handlers keep them up to date after.
             NewNameTextBox.Text = name;
             NewBackupDirectoryTextBox.Text = location;
             NewDescriptionTextBox.Text = description;
+            mLibraryName = NewNameTextBox.Text;
+            mLibraryLocation = NewBackupDirectoryTextBox.Text;
+            mLibraryDescription = NewDescriptionTextBox.Text;
         }
 
         private void NewBrowseButton_Click(object sender, EventArgs e)
