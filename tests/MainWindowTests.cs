@@ -136,6 +136,42 @@ namespace Tests
 		}
 
 		[Fact]
+		public void NewWatchForm_AskMeAsIGoSetInTheGrid_ChecksItsButton()
+		{
+			string folder = Path.Combine(s.Root, "w2");
+			Directory.CreateDirectory(folder);
+			bool asked = false;
+			using (MainWindowScratch.Answer<NewWatchForm>(delegate(NewWatchForm form)
+			{
+				((Button)form.Controls.Find("WatchAdvancedButton", true)[0]).PerformClick();
+				PropertyGrid grid = (PropertyGrid)form.Controls.Find("WatchPropertyGrid", true)[0];
+				GridItem root = grid.SelectedGridItem;
+				while (root.Parent != null)
+					root = root.Parent;
+				GridItem item = FindGridItem(root, "AskMeAsIGoPrompt");
+				grid.SelectedGridItem = item;
+				// What the grid does when the user picks True in the row.
+				item.GetType().GetMethod("SetValue").Invoke(item, new object[] { true, null });
+				asked = ((RadioButton)form.Controls.Find("WatchLearningRadioButton", true)[0]).Checked;
+				((Button)form.CancelButton).PerformClick();
+			}))
+				s.NewWatch((Library)s.FindLibraryNode("Library " + Path.GetFileName(s.Root)).Tag, folder);
+
+			Assert.True(asked, "Ask me as I go is not checked");
+		}
+
+		private static GridItem FindGridItem(GridItem parent, string label)
+		{
+			foreach (GridItem child in parent.GridItems)
+			{
+				GridItem found = child.Label == label ? child : FindGridItem(child, label);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		[Fact]
 		public void WatchThisFileType_ReloadsTheWatchAndTheSelectedDocumentStaysSelected()
 		{
 			s.SelectWatch();

@@ -36,13 +36,14 @@ namespace CalveRen
 			WatchPropertyGrid.Visible = false;
 
 			WatchPropertyGrid.SelectedGridItemChanged += WatchPropertyGrid_SelectedGridItemChanged;
+			WatchPropertyGrid.PropertyValueChanged += WatchPropertyGrid_SelectedGridItemChanged;
 		}
 
 		/// <summary>
-		/// Syncs the radio buttons back from edits made in the grid. With no prompt and an empty
-		/// pattern list, no button is changed.
+		/// Syncs the radio buttons back from edits made in the grid, when a value is changed or
+		/// another row is selected. With no prompt and an empty pattern list, no button is changed.
 		/// </summary>
-		private void WatchPropertyGrid_SelectedGridItemChanged( object sender, SelectedGridItemChangedEventArgs e )
+		private void WatchPropertyGrid_SelectedGridItemChanged( object sender, EventArgs e )
 		{
 			if( haltEvents == false )
 			{
