@@ -193,6 +193,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TreeFill_WithNoRootFolder_AddsANodePerPathPart()
+		{
+			Type type = typeof(global::CalveRen.CalveRen).Assembly.GetType("CalveRen.Utilities.Utils_TreeViewAddNodes");
+			TreeNode root = new TreeNode();
+
+			type.GetMethod("IntializeFileTree").Invoke(Activator.CreateInstance(type), new object[] { root, new List<string> { Path.Combine("w", "a.txt") }, null, null });
+
+			Assert.Equal("w", Assert.Single(root.Nodes.Cast<TreeNode>()).Text);
+			Assert.Equal("a.txt", Assert.Single(root.Nodes[0].Nodes.Cast<TreeNode>()).Text);
+		}
+
+		[Fact]
 		public void Rename_UnderTheSelectedWatch_ListsEachRevisionOnceUnderTheNewName()
 		{
 			s.SelectWatch();

@@ -48,8 +48,8 @@ namespace CalveRen.Utilities
             catch (Exception e)
             {
                 // Any exception ends the fill; later files are skipped and nodes already added
-                // stay.
-                e.ToString();
+                // stay. The error is traced.
+                ZalriNix.TraceMessage.TraceLevel3("Could not fill the file tree", e.ToString());
             }
         }
 
@@ -72,7 +72,7 @@ namespace CalveRen.Utilities
             
 
             string[] fileBreakout = cleanFile.Split(Path.DirectorySeparatorChar);
-            string serverSubDir = optionalRootFolder;
+            string serverSubDir = optionalRootFolder ?? "";
             int j = 0;
             foreach (string s in fileBreakout)
             {
