@@ -36,6 +36,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RevisionUpdate_OfAListedRevisionWhoseFileIsGone_ShowsNoSize()
+		{
+			s.SelectWatch();
+			ListViewItem row = s.WriteAndWaitForRows("first", 1);
+			// The engine's own object of the listed revision, as its update event hands it on.
+			Revision revision = ((Revision)row.Tag).GetDocument().GetRevisions()[0];
+			File.Delete(revision.RevisionFilename.FullFilename);
+
+			((global::CalveRen.MainWatchForm.MainWatchItemListView)s.List.FindForm()).AddRevision(revision);
+
+			Assert.Equal("N/A", row.SubItems[3].Text);
+		}
+
+		[Fact]
 		public void Restore_WithTwoRowsSelected_RestoresNothingAndSaysSo()
 		{
 			s.SelectWatch();

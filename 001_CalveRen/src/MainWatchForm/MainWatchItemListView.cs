@@ -139,7 +139,7 @@ namespace CalveRen.MainWatchForm
         {
             existingRevision.SubItems[1].Text = RevisionFilename.GetRevisionMarkerGlobalizedTimestamp(revision.RevisionFilename.FullFilename);
             existingRevision.SubItems[2].Text = mParent.FormatComment(revision);
-            existingRevision.SubItems[3].Text = FileIO.GetFileSizeString(revision.FileInfo.Length);
+            existingRevision.SubItems[3].Text = revision.FileInfo.Exists ? FileIO.GetFileSizeString(revision.FileInfo.Length) : "N/A";
 
             existingRevision.Tag = revision;
             if (revision.Protected)
@@ -429,9 +429,9 @@ namespace CalveRen.MainWatchForm
                     if (settings.SectionExist(Name) && settings.KeyExist(Name,"Column_" + i.ToString()+"Width"))
                     {
                         int nWidth = Convert.ToInt32(settings.GetString(Name, "Column_" + i.ToString() + "Width"));
-                        i++;
                         column.Width = nWidth;
                     }
+                    i++;
                 }
                 LibraryManager.ClosePreferenceFile(settings);
             }
