@@ -62,8 +62,9 @@ namespace CalveRen.Forms
 			mPath = Path.GetDirectoryName(defaultFullName);
 			mExtension = Path.GetExtension(defaultFullName);
 
-			// Widens the form to fit the label so the full revision path shows.
-			this.Width = NewNameRevisionFilenameLabel.PreferredWidth;
+			// Widens the form to fit the label so the full revision path shows, with the label's
+			// left margin on its right too; a short path keeps the designed width.
+			this.Width = Math.Max(this.Width, this.Width - this.ClientSize.Width + 2 * NewNameRevisionFilenameLabel.Left + NewNameRevisionFilenameLabel.PreferredWidth);
 		}
 
 		/// <summary>
