@@ -46,6 +46,7 @@ namespace CalveRen.Utilities
             }
             finally
             {
+                if (Run_Key != null) Run_Key.Close();
                 HKCU.Close();
             }
 
@@ -92,13 +93,15 @@ namespace CalveRen.Utilities
             {
                 // CreateSubKey opens the key if it exists and creates it otherwise; writing under
                 // HKLM needs rights the user may lack, which ends in the trace below.
-                RegistryKey SyvoToKey = HKLM.CreateSubKey(@"SOFTWARE\SyvoTo\FileHamster");
-                if (null != SyvoToKey)
+                using (RegistryKey SyvoToKey = HKLM.CreateSubKey(@"SOFTWARE\SyvoTo\FileHamster"))
                 {
-                    // The folder only, e.g. a path ending in \FileHamster.exe stores its parent
-                    // directory.
-                    string installPath = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
-                    SyvoToKey.SetValue("InstallLocation", installPath);
+                    if (null != SyvoToKey)
+                    {
+                        // The folder only, e.g. a path ending in \FileHamster.exe stores its parent
+                        // directory.
+                        string installPath = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+                        SyvoToKey.SetValue("InstallLocation", installPath);
+                    }
                 }
 
 
@@ -123,12 +126,14 @@ namespace CalveRen.Utilities
             RegistryKey HKLM = Registry.LocalMachine;
             try
             {
-                // Creates the key even on removal; deleting a value that is not there throws and
+                // Opened writable only if it exists; deleting a value that is not there throws and
                 // is only traced.
-                RegistryKey SyvoToKey = HKLM.CreateSubKey(@"SOFTWARE\SyvoTo\FileHamster");
-                if (null != SyvoToKey)
+                using (RegistryKey SyvoToKey = HKLM.OpenSubKey(@"SOFTWARE\SyvoTo\FileHamster", true))
                 {
-                    SyvoToKey.DeleteValue("InstallLocation");
+                    if (null != SyvoToKey)
+                    {
+                        SyvoToKey.DeleteValue("InstallLocation");
+                    }
                 }
             }
             catch (Exception e)
