@@ -36,6 +36,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RevisionUpdate_OfAListedRevisionWhoseFileIsGone_ShowsNoSize()
+		{
+			s.SelectWatch();
+			ListViewItem row = s.WriteAndWaitForRows("first", 1);
+			// The engine's own object of the listed revision, as its update event hands it on.
+			Revision revision = ((Revision)row.Tag).GetDocument().GetRevisions()[0];
+			File.Delete(revision.RevisionFilename.FullFilename);
+
+			((global::CalveRen.MainWatchForm.MainWatchItemListView)s.List.FindForm()).AddRevision(revision);
+
+			Assert.Equal("N/A", row.SubItems[3].Text);
+		}
+
+		[Fact]
 		public void Restore_WithTwoRowsSelected_RestoresNothingAndSaysSo()
 		{
 			s.SelectWatch();
@@ -81,6 +95,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void NewLibraryForm_OkOnTheGivenTexts_GivesThemBack()
+		{
+			string location = Path.Combine(s.Root, "new");
+			NewLibraryForm form = new NewLibraryForm("Default backpak name", location, "Default description");
+			using (MainWindowScratch.Answer<NewLibraryForm>(delegate(NewLibraryForm shown) { ((Button)shown.AcceptButton).PerformClick(); }))
+				Assert.Equal(DialogResult.OK, form.ShowDialog());
+
+			Assert.Equal("Default backpak name", form.LibraryName);
+			Assert.Equal(location, form.LibraryLocation);
+			Assert.Equal("Default description", form.LibraryDescription);
+		}
+
+		[Fact]
 		public void NewWatch_OnAWatchedPathIsRefused_AndCancelOverKeptBackupsLeavesNoWatchInfo()
 		{
 			s.SelectWatch();
@@ -123,6 +150,42 @@ namespace Tests
 		}
 
 		[Fact]
+		public void NewWatchForm_AskMeAsIGoSetInTheGrid_ChecksItsButton()
+		{
+			string folder = Path.Combine(s.Root, "w2");
+			Directory.CreateDirectory(folder);
+			bool asked = false;
+			using (MainWindowScratch.Answer<NewWatchForm>(delegate(NewWatchForm form)
+			{
+				((Button)form.Controls.Find("WatchAdvancedButton", true)[0]).PerformClick();
+				PropertyGrid grid = (PropertyGrid)form.Controls.Find("WatchPropertyGrid", true)[0];
+				GridItem root = grid.SelectedGridItem;
+				while (root.Parent != null)
+					root = root.Parent;
+				GridItem item = FindGridItem(root, "AskMeAsIGoPrompt");
+				grid.SelectedGridItem = item;
+				// What the grid does when the user picks True in the row.
+				item.GetType().GetMethod("SetValue").Invoke(item, new object[] { true, null });
+				asked = ((RadioButton)form.Controls.Find("WatchLearningRadioButton", true)[0]).Checked;
+				((Button)form.CancelButton).PerformClick();
+			}))
+				s.NewWatch((Library)s.FindLibraryNode("Library " + Path.GetFileName(s.Root)).Tag, folder);
+
+			Assert.True(asked, "Ask me as I go is not checked");
+		}
+
+		private static GridItem FindGridItem(GridItem parent, string label)
+		{
+			foreach (GridItem child in parent.GridItems)
+			{
+				GridItem found = child.Label == label ? child : FindGridItem(child, label);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		[Fact]
 		public void WatchThisFileType_ReloadsTheWatchAndTheSelectedDocumentStaysSelected()
 		{
 			s.SelectWatch();
@@ -141,6 +204,18 @@ namespace Tests
 			Assert.True(Scratch.WaitFor(delegate { return s.Tree.SelectedNode != null && s.Tree.SelectedNode.Tag != before; }), "nothing selected again");
 			Assert.True(before.Equals(s.Tree.SelectedNode.Tag), "selected: " + s.Tree.SelectedNode.Text);
 			Assert.Equal("a", File.ReadAllText(((Revision)s.List.Items.Cast<ListViewItem>().Single(row => row.Tag is Revision).Tag).RevisionFilename.FullFilename));
+		}
+
+		[Fact]
+		public void TreeFill_WithNoRootFolder_AddsANodePerPathPart()
+		{
+			Type type = typeof(global::CalveRen.CalveRen).Assembly.GetType("CalveRen.Utilities.Utils_TreeViewAddNodes");
+			TreeNode root = new TreeNode();
+
+			type.GetMethod("IntializeFileTree").Invoke(Activator.CreateInstance(type), new object[] { root, new List<string> { Path.Combine("w", "a.txt") }, null, null });
+
+			Assert.Equal("w", Assert.Single(root.Nodes.Cast<TreeNode>()).Text);
+			Assert.Equal("a.txt", Assert.Single(root.Nodes[0].Nodes.Cast<TreeNode>()).Text);
 		}
 
 		[Fact]
