@@ -172,6 +172,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RenamedFile_IsShownToTheRenameValidatorAsNewThenOld()
+		{
+			WatchItem watch = s.Watch();
+			string file = s.Write("b.txt", "1");
+			string[] seen = null;
+			s.Manager.WatchEvents.mEvent_EventHandler_OnRenamed_Validate += delegate(WatchItem item, string newFilename, string oldFilename)
+			{
+				seen = new[] { newFilename, oldFilename };
+				return true;
+			};
+
+			string renamed = Path.Combine(s.Watched, "b2.txt");
+			Process.Start("mv", file + " " + renamed).WaitForExit();
+
+			Assert.True(Scratch.WaitFor(delegate { return seen != null; }));
+			Assert.Equal(new[] { renamed, file }, seen);
+		}
+
+		[Fact]
 		public void AskAsIGo_AsksAboutANewFileAndWatchThisFileGivesItARevision()
 		{
 			WatchItem watch = s.Watch();

@@ -228,9 +228,7 @@ namespace ZalriNix
 			return true;
 		}
 		/// <summary>
-		/// The arguments are passed on as (old, new), while this method and the delegate declare
-		/// (new, old). Listeners therefore receive the old filename in the delegate's newFilename
-		/// slot.
+		/// The arguments are passed on in the delegate's declared order, (new, old).
 		/// </summary>
 		public bool DoEvent_EventHandler_OnRenamed_Validate( WatchItem watchItem,string newFilename, string oldFilename)
 		{
@@ -240,7 +238,7 @@ namespace ZalriNix
 				Delegate []delegates = mEvent_EventHandler_OnRenamed_Validate.GetInvocationList();
 				foreach( EventHandlerRenamedEvent e in delegates )
 				{
-					bResult &= e(watchItem, oldFilename, newFilename);
+					bResult &= e(watchItem, newFilename, oldFilename);
 				}
 				return bResult;
 			}
