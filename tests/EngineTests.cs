@@ -191,6 +191,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SingleFileWatch_KeepsMakingRevisionsAfterItsFileIsRenamed()
+		{
+			string file = s.Write("a.txt", "1");
+			WatchItem watch = s.Library.AddWatchItem(file, "");
+			File.WriteAllText(file, "2");
+			s.WaitForRevisions(watch, file, 1);
+
+			string renamed = Path.Combine(s.Watched, "b.txt");
+			Process.Start("mv", file + " " + renamed).WaitForExit();
+			Assert.True(Scratch.WaitFor(delegate { return watch.FullFilename == renamed; }));
+			// The document lets events in again a moment after its rename.
+			Thread.Sleep(1000);
+			File.WriteAllText(renamed, "3");
+
+			Assert.Equal("3", File.ReadAllText(s.WaitForRevisions(watch, renamed, 2)[0].RevisionFilename.FullFilename));
+		}
+
+		[Fact]
 		public void AskAsIGo_AsksAboutANewFileAndWatchThisFileGivesItARevision()
 		{
 			WatchItem watch = s.Watch();

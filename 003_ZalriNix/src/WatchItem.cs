@@ -593,8 +593,9 @@ namespace ZalriNix
 
 						mFullFilename					= newFullName;
 						// A single-file watch includes only its own file name. The include pattern
-						// must follow the rename, or the renamed file would fall outside the
-						// filter.
+						// and the watcher's filter must follow the rename, or the renamed file
+						// would fall outside them.
+						mWatchFilter					= Path.GetFileName(newFullName);
 						IncludeFilePatterns				= Path.GetFileName(newFullName);
 						Save();
 
