@@ -154,6 +154,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RenamedSubfolder_ListsItsDocumentsAgain()
+		{
+			Directory.CreateDirectory(Path.Combine(s.Watched, "sub"));
+			WatchItem watch = s.Watch();
+			s.WaitForRevisions(watch, s.Write("sub/a.txt", "1"), 1);
+			Subfolder folder = watch.GetRootFolder().GetSubfolderTree(Path.Combine(s.Watched, "sub"));
+			Assert.Single(folder.GetDocuments());
+
+			Directory.Move(Path.Combine(s.Watched, "sub"), Path.Combine(s.Watched, "sub2"));
+
+			Assert.True(Scratch.WaitFor(delegate { return Directory.Exists(Path.Combine(watch.GetLocationWithinLibrary(), "sub2")); }));
+			Assert.Equal(Path.Combine(s.Watched, "sub2", "a.txt"), Assert.Single(folder.GetDocuments()).SourceFullFilename);
+		}
+
+		[Fact]
 		public void RenamedFile_KeepsItsRevisionsUnderTheNewName()
 		{
 			WatchItem watch = s.Watch();

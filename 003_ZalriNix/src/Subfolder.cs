@@ -596,6 +596,8 @@ namespace ZalriNix
 
 			//flag as unloaded - means that new stuff will get initialized the next time it gets touched
 			mLoaded = false;
+			mLoadedFolders = false;
+			mLoadedDocuments = false;
 
 			if (ObjectExistsInLibrary)
 			{
