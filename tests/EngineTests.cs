@@ -104,6 +104,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ForcedRevision_OfADeletedFileUnderAMaxSizeIsSkipped()
+		{
+			WatchItem watch = s.Watch();
+			string file = s.Write("a.txt", "1");
+			Document document = s.WaitForRevisions(watch, file, 1)[0].GetDocument();
+			watch.ShutdownSystemFileWatch();
+			watch.MaxSize = 5;
+			File.Delete(file);
+
+			Assert.False(document.NewRevision(false));
+		}
+
+		[Fact]
 		public void Restore_BringsTheContentOfTheChosenRevisionBack()
 		{
 			WatchItem watch = s.Watch();

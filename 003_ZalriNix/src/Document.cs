@@ -657,7 +657,7 @@ namespace ZalriNix
 				// MaxSize is in megabytes; e.g. MaxSize 5 allows up to 5,242,880 bytes. The cast
 				// to long keeps the multiply from overflowing int. A MaxSize of 0 or less disables
 				// the check.
-				if(fileInfo.Length > (long)MaxSize * 1024 * 1024)
+				if(fileInfo.Exists && fileInfo.Length > (long)MaxSize * 1024 * 1024)
 				{
 					TraceMessage.TraceLevel1(mSourceFullFilename,"Revision skipped because its size (" + fileInfo.Length.ToString() + ") Exceeds MaxSize (" + this.MaxSize.ToString() + "MB)");
 					// An oversized file also cancels any pending revision timer, so it does not
