@@ -219,6 +219,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RenamedDocument_WhoseRevisionCannotMove_ReportsTheFailure()
+		{
+			WatchItem watch = s.Watch();
+			Revision revision = s.WaitForRevisions(watch, s.Write("b.txt", "1"), 1)[0];
+			string stored = revision.RevisionFilename.FullFilename;
+			// A folder already holds the name the revision would move to.
+			Directory.CreateDirectory(stored.Replace("/b.txt{", "/c.txt{"));
+
+			Assert.False(revision.GetDocument().RenameDocument(Path.Combine(s.Watched, "c.txt")));
+			Assert.True(File.Exists(stored));
+		}
+
+		[Fact]
 		public void SingleFileWatch_KeepsMakingRevisionsAfterItsFileIsRenamed()
 		{
 			string file = s.Write("a.txt", "1");

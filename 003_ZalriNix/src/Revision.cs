@@ -437,9 +437,14 @@ namespace ZalriNix
       if (mRevisionFilename != null)
       {
         // Both the revision file and its comment file are moved, overwriting any file at the
-        // target. The return values are not checked.
-        FileIO.RenameFile(oldRevisionFilename.FullFilename, mRevisionFilename.FullFilename, true);
+        // target. If the revision file cannot move, the revision keeps its old name.
+        if (!FileIO.RenameFile(oldRevisionFilename.FullFilename, mRevisionFilename.FullFilename, true))
+        {
+          mRevisionFilename = oldRevisionFilename;
+          return false;
+        }
         FileIO.RenameFile(oldRevisionFilename.GetCommentFilename(), mRevisionFilename.GetCommentFilename(), true);
+        mFileInfo = null;
 
         GetLibraryManager().WatchEvents.DoEvent_RevisionUpdated(this);
 
@@ -455,7 +460,8 @@ namespace ZalriNix
     public bool DeleteRevision()
     {
       // --- Callback event: FileIO.DeleteFile
-      FileIO.DeleteFile(mRevisionFilename.FullFilename);
+      if (!FileIO.DeleteFile(mRevisionFilename.FullFilename))
+        return false;
 
       // --- Always try to delete the associated comment file, even if no longer saving comments...
       string commentFilename = mRevisionFilename.GetCommentFilename();
@@ -470,8 +476,7 @@ namespace ZalriNix
         }
       }
 
-      // The deleted event is raised whatever FileIO.DeleteFile reports, and the method always
-      // returns true.
+      // The deleted event is raised once the revision file is gone.
       GetLibraryManager().WatchEvents.DoEvent_RevisionDeleted(this);
 
       return true;
