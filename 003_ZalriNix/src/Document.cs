@@ -505,11 +505,8 @@ namespace ZalriNix
 			{
 				string comment = "Location: " + RevisionFilename.GenerateRevisionStorageLocation(this);
 				CyroRen.WELRINORResponse.MWResponse.TellError("Failed to remove the document's backups from FileHamster", comment);
+				e.Result = false;   // return value
 			}
-
-            // This runs after the try block in every case, so it replaces the true set above and
-            // the worker always reports false.
-            e.Result = false;   // return value
         }
         public bool RenameDocument(string newFullFilename)
         {

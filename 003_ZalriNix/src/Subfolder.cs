@@ -569,8 +569,8 @@ namespace ZalriNix
 			{
 				string description = "Location: " + RevisionFilename.GenerateLibraryWatchContainer(mFullPath);
 				CyroRen.WELRINORResponse.MWResponse.TellError( "Failed to delete the watch's backup documents.", description);
+				e.Result = false;
 			}
-			e.Result = false;
 		}
 
 		/// <summary>
@@ -919,8 +919,8 @@ namespace ZalriNix
 			//generate results
 			if (cancelled)
 				e.Result = false;
-
-			e.Result = true;
+			else
+				e.Result = true;
 		}
 
 		/// <summary>

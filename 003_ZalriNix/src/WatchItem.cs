@@ -559,9 +559,8 @@ namespace ZalriNix
 			{
 				string details = "Location: " + RevisionFilename.GenerateLibraryWatchContainer(mFullFilename);
 				MWResponse.TellError("Failed to remove the watch's backup documents.", details);
+				e.Result = false;
 			}
-
-			e.Result = false;
 		}
 
 

@@ -100,8 +100,8 @@ namespace ZalriNix
                 // The error message names the watch container for this subfolder.
                 String  message = "Location: " + RevisionFilename.GenerateLibraryWatchContainer(mFullFilename);
                 MWResponse.TellError("Failed to delete the watch's backup documents.", message);
+                e.Result = false;
             }
-            e.Result = false;
         }
     }
 }
