@@ -1052,9 +1052,7 @@ namespace ZalriNix
 
 						foreach (Subfolder folderCheck in GetFolders())
 						{
-							// The child lookup is case-sensitive, unlike the case-insensitive
-							// prefix check above.
-							if (String.Compare( folderCheck.FullPath, newFolder ) == 0)
+							if (String.Compare( folderCheck.FullPath, newFolder, true ) == 0)
 							{
 								folder = folderCheck;
 								break;

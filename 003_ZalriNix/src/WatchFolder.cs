@@ -598,7 +598,7 @@ namespace ZalriNix
 
 						foreach( WatchFolder subTree in GetFolders() )
 						{
-							if( string.Compare( subTree.FullPath, query ) == 0 )
+							if( string.Compare( subTree.FullPath, query, true ) == 0 )
 							{
 								foundWatchFolder = subTree;
 								break;
