@@ -1246,9 +1246,8 @@ namespace ZalriNix
 		
 		public override int GetHashCode()
 		{
-			// Equals compares source names ignoring case, but the hash comes from the base class,
-			// so equal documents can have different hashes.
-			return base.GetHashCode();
+			// Equals compares source names ignoring case, so the hash does too.
+			return SourceFullFilename.ToLower().GetHashCode();
 		}
 
 		internal void FreeMemory()

@@ -407,12 +407,11 @@ namespace ZalriNix
     }
 
     /// <summary>
-    /// Equals compares by file name, but this hash is the object's own, so equal revisions can hash
-    /// differently in hashed collections.
+    /// Equals compares by file name ignoring case, so the hash is taken from that name too.
     /// </summary>
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      return RevisionFilename.GetRevisionFilename(mRevisionFilename.FullFilename).ToLower().GetHashCode();
     }
 
     #endregion Operators

@@ -493,7 +493,8 @@ namespace ZalriNix
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			// Equal items always share their WatchPath, ignoring case.
+			return WatchPath.ToLower().GetHashCode();
 		}
 
 
