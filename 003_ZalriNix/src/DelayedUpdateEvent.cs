@@ -19,19 +19,20 @@ namespace ZalriNix
 		private static void StartUpdateEventTimer( WatchItem watch, string filename )
 		{
 			int delay_time = 3000;
-			Timer t = mDelayedUpdateTimers[ filename ] as Timer;
-
-			if( t != null )
-			{
-				// Period 0 makes it one-shot. Restarting pushes firing to 3 s after the latest
-				// change: changes at 0, 1 and 2 s fire once, at 5 s.
-				t.Change( delay_time, 0 );
-				TraceMessage.TraceLevel3( filename, "Delayed Update Event Timer("+delay_time.ToString()+"ms) Re-started" );
-				return;
-			}
 
 			lock( mDelayedUpdateTimers )
 			{
+				Timer t = mDelayedUpdateTimers[ filename ] as Timer;
+
+				if( t != null )
+				{
+					// Period 0 makes it one-shot. Restarting pushes firing to 3 s after the latest
+					// change: changes at 0, 1 and 2 s fire once, at 5 s.
+					t.Change( delay_time, 0 );
+					TraceMessage.TraceLevel3( filename, "Delayed Update Event Timer("+delay_time.ToString()+"ms) Re-started" );
+					return;
+				}
+
 				// The callback reads index 0 as the watch and index 1 as the filename, so keep
 				// this order.
 				System.Collections.ArrayList array = new System.Collections.ArrayList();

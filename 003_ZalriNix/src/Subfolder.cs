@@ -471,7 +471,7 @@ namespace ZalriNix
 				{
 					folder.FreeMemory();
 				}
-				mSubFolders = new List<Subfolder>();
+				mSubFolders.Clear();
 				mLoadedFolders = false;
 			}
 
@@ -481,7 +481,7 @@ namespace ZalriNix
 				{
 					document.FreeMemory();
 				}
-				mDocuments = new List<Document>();
+				mDocuments.Clear();
 				mLoadedDocuments = false;
 			}
 
@@ -712,7 +712,8 @@ namespace ZalriNix
 				LoadFolders();
 
 			// Returns a copy so callers can iterate while the tree changes.
-			return new List<Subfolder>(mSubFolders);
+			lock (mSubFolders)
+				return new List<Subfolder>(mSubFolders);
 		}
 
 		public List<Document> GetDocuments()
@@ -731,7 +732,8 @@ namespace ZalriNix
 				LoadDocuments();
 
 			List<Document> documents = new List<Document>();
-			documents.AddRange(mDocuments);
+			lock (mDocuments)
+				documents.AddRange(mDocuments);
 			return documents;
 		}
 		/// <summary>
