@@ -104,6 +104,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ForcedRevision_OfADeletedFileUnderAMaxSizeIsSkipped()
+		{
+			WatchItem watch = s.Watch();
+			string file = s.Write("a.txt", "1");
+			Document document = s.WaitForRevisions(watch, file, 1)[0].GetDocument();
+			watch.ShutdownSystemFileWatch();
+			watch.MaxSize = 5;
+			File.Delete(file);
+
+			Assert.False(document.NewRevision(false));
+		}
+
+		[Fact]
 		public void Restore_BringsTheContentOfTheChosenRevisionBack()
 		{
 			WatchItem watch = s.Watch();
@@ -154,6 +167,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RenamedSubfolder_ListsItsDocumentsAgain()
+		{
+			Directory.CreateDirectory(Path.Combine(s.Watched, "sub"));
+			WatchItem watch = s.Watch();
+			s.WaitForRevisions(watch, s.Write("sub/a.txt", "1"), 1);
+			Subfolder folder = watch.GetRootFolder().GetSubfolderTree(Path.Combine(s.Watched, "sub"));
+			Assert.Single(folder.GetDocuments());
+
+			Directory.Move(Path.Combine(s.Watched, "sub"), Path.Combine(s.Watched, "sub2"));
+
+			Assert.True(Scratch.WaitFor(delegate { return Directory.Exists(Path.Combine(watch.GetLocationWithinLibrary(), "sub2")); }));
+			Assert.Equal(Path.Combine(s.Watched, "sub2", "a.txt"), Assert.Single(folder.GetDocuments()).SourceFullFilename);
+		}
+
+		[Fact]
 		public void RenamedFile_KeepsItsRevisionsUnderTheNewName()
 		{
 			WatchItem watch = s.Watch();
@@ -169,6 +197,56 @@ namespace Tests
 			List<Revision> revisions = s.WaitForRevisions(watch, renamed, 2);
 			Assert.Equal(new[] { "2", "1" }, revisions.ConvertAll(delegate(Revision r) { return File.ReadAllText(r.RevisionFilename.FullFilename); }));
 			Assert.Empty(Directory.GetFiles(watch.GetLocationWithinLibrary(), "b.txt*"));
+		}
+
+		[Fact]
+		public void RenamedFile_IsShownToTheRenameValidatorAsNewThenOld()
+		{
+			WatchItem watch = s.Watch();
+			string file = s.Write("b.txt", "1");
+			string[] seen = null;
+			s.Manager.WatchEvents.mEvent_EventHandler_OnRenamed_Validate += delegate(WatchItem item, string newFilename, string oldFilename)
+			{
+				seen = new[] { newFilename, oldFilename };
+				return true;
+			};
+
+			string renamed = Path.Combine(s.Watched, "b2.txt");
+			Process.Start("mv", file + " " + renamed).WaitForExit();
+
+			Assert.True(Scratch.WaitFor(delegate { return seen != null; }));
+			Assert.Equal(new[] { renamed, file }, seen);
+		}
+
+		[Fact]
+		public void RenamedDocument_WhoseRevisionCannotMove_ReportsTheFailure()
+		{
+			WatchItem watch = s.Watch();
+			Revision revision = s.WaitForRevisions(watch, s.Write("b.txt", "1"), 1)[0];
+			string stored = revision.RevisionFilename.FullFilename;
+			// A folder already holds the name the revision would move to.
+			Directory.CreateDirectory(stored.Replace("/b.txt{", "/c.txt{"));
+
+			Assert.False(revision.GetDocument().RenameDocument(Path.Combine(s.Watched, "c.txt")));
+			Assert.True(File.Exists(stored));
+		}
+
+		[Fact]
+		public void SingleFileWatch_KeepsMakingRevisionsAfterItsFileIsRenamed()
+		{
+			string file = s.Write("a.txt", "1");
+			WatchItem watch = s.Library.AddWatchItem(file, "");
+			File.WriteAllText(file, "2");
+			s.WaitForRevisions(watch, file, 1);
+
+			string renamed = Path.Combine(s.Watched, "b.txt");
+			Process.Start("mv", file + " " + renamed).WaitForExit();
+			Assert.True(Scratch.WaitFor(delegate { return watch.FullFilename == renamed; }));
+			// The document lets events in again a moment after its rename.
+			Thread.Sleep(1000);
+			File.WriteAllText(renamed, "3");
+
+			Assert.Equal("3", File.ReadAllText(s.WaitForRevisions(watch, renamed, 2)[0].RevisionFilename.FullFilename));
 		}
 
 		[Fact]

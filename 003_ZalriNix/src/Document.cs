@@ -505,11 +505,8 @@ namespace ZalriNix
 			{
 				string comment = "Location: " + RevisionFilename.GenerateRevisionStorageLocation(this);
 				CyroRen.WELRINORResponse.MWResponse.TellError("Failed to remove the document's backups from FileHamster", comment);
+				e.Result = false;   // return value
 			}
-
-            // This runs after the try block in every case, so it replaces the true set above and
-            // the worker always reports false.
-            e.Result = false;   // return value
         }
         public bool RenameDocument(string newFullFilename)
         {
@@ -657,7 +654,7 @@ namespace ZalriNix
 				// MaxSize is in megabytes; e.g. MaxSize 5 allows up to 5,242,880 bytes. The cast
 				// to long keeps the multiply from overflowing int. A MaxSize of 0 or less disables
 				// the check.
-				if(fileInfo.Length > (long)MaxSize * 1024 * 1024)
+				if(fileInfo.Exists && fileInfo.Length > (long)MaxSize * 1024 * 1024)
 				{
 					TraceMessage.TraceLevel1(mSourceFullFilename,"Revision skipped because its size (" + fileInfo.Length.ToString() + ") Exceeds MaxSize (" + this.MaxSize.ToString() + "MB)");
 					// An oversized file also cancels any pending revision timer, so it does not
@@ -1249,9 +1246,8 @@ namespace ZalriNix
 		
 		public override int GetHashCode()
 		{
-			// Equals compares source names ignoring case, but the hash comes from the base class,
-			// so equal documents can have different hashes.
-			return base.GetHashCode();
+			// Equals compares source names ignoring case, so the hash does too.
+			return SourceFullFilename.ToLower().GetHashCode();
 		}
 
 		internal void FreeMemory()

@@ -471,7 +471,7 @@ namespace ZalriNix
 				{
 					folder.FreeMemory();
 				}
-				mSubFolders = new List<Subfolder>();
+				mSubFolders.Clear();
 				mLoadedFolders = false;
 			}
 
@@ -481,7 +481,7 @@ namespace ZalriNix
 				{
 					document.FreeMemory();
 				}
-				mDocuments = new List<Document>();
+				mDocuments.Clear();
 				mLoadedDocuments = false;
 			}
 
@@ -569,8 +569,8 @@ namespace ZalriNix
 			{
 				string description = "Location: " + RevisionFilename.GenerateLibraryWatchContainer(mFullPath);
 				CyroRen.WELRINORResponse.MWResponse.TellError( "Failed to delete the watch's backup documents.", description);
+				e.Result = false;
 			}
-			e.Result = false;
 		}
 
 		/// <summary>
@@ -596,6 +596,8 @@ namespace ZalriNix
 
 			//flag as unloaded - means that new stuff will get initialized the next time it gets touched
 			mLoaded = false;
+			mLoadedFolders = false;
+			mLoadedDocuments = false;
 
 			if (ObjectExistsInLibrary)
 			{
@@ -710,7 +712,8 @@ namespace ZalriNix
 				LoadFolders();
 
 			// Returns a copy so callers can iterate while the tree changes.
-			return new List<Subfolder>(mSubFolders);
+			lock (mSubFolders)
+				return new List<Subfolder>(mSubFolders);
 		}
 
 		public List<Document> GetDocuments()
@@ -729,7 +732,8 @@ namespace ZalriNix
 				LoadDocuments();
 
 			List<Document> documents = new List<Document>();
-			documents.AddRange(mDocuments);
+			lock (mDocuments)
+				documents.AddRange(mDocuments);
 			return documents;
 		}
 		/// <summary>
@@ -917,8 +921,8 @@ namespace ZalriNix
 			//generate results
 			if (cancelled)
 				e.Result = false;
-
-			e.Result = true;
+			else
+				e.Result = true;
 		}
 
 		/// <summary>
@@ -1050,9 +1054,7 @@ namespace ZalriNix
 
 						foreach (Subfolder folderCheck in GetFolders())
 						{
-							// The child lookup is case-sensitive, unlike the case-insensitive
-							// prefix check above.
-							if (String.Compare( folderCheck.FullPath, newFolder ) == 0)
+							if (String.Compare( folderCheck.FullPath, newFolder, true ) == 0)
 							{
 								folder = folderCheck;
 								break;

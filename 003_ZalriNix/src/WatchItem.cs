@@ -493,7 +493,8 @@ namespace ZalriNix
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			// Equal items always share their WatchPath, ignoring case.
+			return WatchPath.ToLower().GetHashCode();
 		}
 
 
@@ -559,9 +560,8 @@ namespace ZalriNix
 			{
 				string details = "Location: " + RevisionFilename.GenerateLibraryWatchContainer(mFullFilename);
 				MWResponse.TellError("Failed to remove the watch's backup documents.", details);
+				e.Result = false;
 			}
-
-			e.Result = false;
 		}
 
 
@@ -593,8 +593,9 @@ namespace ZalriNix
 
 						mFullFilename					= newFullName;
 						// A single-file watch includes only its own file name. The include pattern
-						// must follow the rename, or the renamed file would fall outside the
-						// filter.
+						// and the watcher's filter must follow the rename, or the renamed file
+						// would fall outside them.
+						mWatchFilter					= Path.GetFileName(newFullName);
 						IncludeFilePatterns				= Path.GetFileName(newFullName);
 						Save();
 
