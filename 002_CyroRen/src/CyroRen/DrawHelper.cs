@@ -32,7 +32,7 @@ namespace CyroRen
 
                 for (int x = 0; x < bitmap.Width; ++x)
                 {
-                    if (bitmap.GetPixel(x, y) != colorTransparent)
+                    if (bitmap.GetPixel(x, y).ToArgb() != colorTransparent.ToArgb())
                     {
                         x0 = x;
 
@@ -40,7 +40,7 @@ namespace CyroRen
 
                         for (x1 = x0; x1 < bitmap.Width; ++x1)
                         {
-                            if (bitmap.GetPixel(x1, y) == colorTransparent)
+                            if (bitmap.GetPixel(x1, y).ToArgb() == colorTransparent.ToArgb())
                             {
                                 break;
                             }

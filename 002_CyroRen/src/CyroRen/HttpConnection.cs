@@ -46,12 +46,13 @@ namespace CyroRen
 
         #region Methods
 
-        private Uri CheckForProxy(Uri resource)
+        /// <summary>
+        /// A request goes through WebRequest.DefaultWebProxy (when one applies to its address) to the
+        /// resource itself; this lets that proxy log on with the user's credentials.
+        /// </summary>
+        private void CheckForProxy()
         {
-            WebProxy proxyConfig = (WebProxy)WebRequest.DefaultWebProxy;
-            proxyConfig.Credentials = CredentialCache.DefaultCredentials;
-            Uri newResource = proxyConfig.GetProxy(resource);
-            return newResource;
+            WebRequest.DefaultWebProxy.Credentials = CredentialCache.DefaultCredentials;
         }
 
         /// <summary>
@@ -65,7 +66,7 @@ namespace CyroRen
             Uri serverUri = new Uri(uri);
             if (mDetectProxy)
             {
-                serverUri = CheckForProxy(serverUri);
+                CheckForProxy();
             }
 
             UriBuilder u = new UriBuilder(serverUri);
@@ -130,7 +131,7 @@ namespace CyroRen
             }
 
             //IMPORTANT
-            throw ex;
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex).Throw();
         }
 
         /// <summary>
@@ -228,11 +229,11 @@ namespace CyroRen
         public void Download(string fileName, string localFileName)
         {
             DateTime startTime = DateTime.Now;
-            string tempFileName = Path.GetTempFileName();
 
             string webRequestFileName = mHost + "/" + mRemoteDirectory + "/" + fileName;
             HttpWebRequest webRequest = CreateWebRequest("GET", webRequestFileName);
             HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
+            string tempFileName = Path.GetTempFileName();
 
             Stream responseStream = webResponse.GetResponseStream();
             FileStream writeStream = null;
@@ -251,15 +252,23 @@ namespace CyroRen
 
                         if (bytesRead == 0)
                         {
-                            if (totalBytesRead == webResponse.ContentLength || WELRINORResponse.MWResponse.AskYesNo("Would you like to try again?", "We seem to have lost our connection", fileName) != System.Windows.Forms.DialogResult.Yes)
+                            //a length of -1 is not known (chunked transfer): the end of the stream is the end of the file
+                            if (totalBytesRead == webResponse.ContentLength || webResponse.ContentLength < 0)
                             {
                                 break;
+                            }
+                            else if (WELRINORResponse.MWResponse.AskYesNo("Would you like to try again?", "We seem to have lost our connection", fileName) != System.Windows.Forms.DialogResult.Yes)
+                            {
+                                //the partial file is removed below and the target is kept
+                                throw new WebException("We seem to have lost our connection: " + fileName, WebExceptionStatus.ConnectionClosed);
                             }
                             else
                             {
                                 //we want to retry the total request...
                                 totalBytesRead.ToString();
 
+                                responseStream.Close();
+                                webResponse.Close();
                                 Thread.Sleep(100);
                                 webRequest = CreateWebRequest("GET", webRequestFileName);
                                 webResponse = (HttpWebResponse)webRequest.GetResponse();
@@ -277,7 +286,7 @@ namespace CyroRen
                         writeStream.Write(readBuffer, 0, bytesRead);
                         totalBytesRead += bytesRead;
 
-                        int percentage = (int)(totalBytesRead * 100 / webResponse.ContentLength);
+                        int percentage = webResponse.ContentLength > 0 ? (int)(totalBytesRead * 100 / webResponse.ContentLength) : 0;
 
                         OnMessageReceived(string.Format("{3}% ({1}/{2})", fileName, totalBytesRead, webResponse.ContentLength, percentage), localFileName, fileName, percentage);
                     }
@@ -286,7 +295,7 @@ namespace CyroRen
                     writeStream.Close();
 
                     OnMessageReceived(string.Format("Status: {0} {1}", webResponse.StatusCode, webResponse.StatusDescription));
-                    OnMessageReceived(string.Format("Transferred {0} bytes in {1} seconds", totalBytesRead.ToString(), DateTime.Now.Subtract(startTime).Seconds));
+                    OnMessageReceived(string.Format("Transferred {0} bytes in {1} seconds", totalBytesRead.ToString(), (int)DateTime.Now.Subtract(startTime).TotalSeconds));
                     webResponse.Close();
 
                     //Replace the target with the completed download

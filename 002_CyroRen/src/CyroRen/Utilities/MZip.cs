@@ -45,7 +45,7 @@ namespace CyroRen.Utilities
                         ZipEntry entry = new ZipEntry(Path.GetFileName(srcFilename));
 
                         dstStream.PutNextEntry(entry);
-                        CopyStream(srcStream, dstStream);
+                        if (!CopyStream(srcStream, dstStream)) return false;
                     }
                 }
             }
@@ -73,7 +73,7 @@ namespace CyroRen.Utilities
                             ZipEntry entry = new ZipEntry(Path.GetFileName(srcFilename));
 
                             dstStream.PutNextEntry(entry);
-                            CopyStream(srcStream, dstStream);
+                            if (!CopyStream(srcStream, dstStream)) return false;
                         }
                     }
                 }
@@ -98,7 +98,7 @@ namespace CyroRen.Utilities
                     {
                         using (FileStream dstStream = File.Create(dstFilename))
                         {
-                            CopyStream(srcStream, dstStream);
+                            if (!CopyStream(srcStream, dstStream)) return false;
                         }
                     }
                 }
@@ -152,7 +152,7 @@ namespace CyroRen.Utilities
                             {
                                 // ZipInputStream.Read returns 0 at the end of the current entry,
                                 // so this copies one entry's data only.
-                                CopyStreamImmediate(srcStream, dstStream);
+                                if (!CopyStreamImmediate(srcStream, dstStream)) return false;
 
                                 if (extractedFiles != null) extractedFiles.Add(dstFilename);
                             }
@@ -200,7 +200,7 @@ namespace CyroRen.Utilities
                 {
                     using (GZipOutputStream dstStream = new GZipOutputStream(File.Create(dstFilename)))
                     {
-                        CopyStream(srcStream, dstStream);
+                        if (!CopyStream(srcStream, dstStream)) return false;
                     }
                 }
             }
@@ -217,7 +217,7 @@ namespace CyroRen.Utilities
                 {
                     using (FileStream dstStream = File.Create(dstFilename)) 
                     {
-                        CopyStream(srcStream, dstStream);
+                        if (!CopyStream(srcStream, dstStream)) return false;
                     }
                 }
             }
@@ -240,7 +240,7 @@ namespace CyroRen.Utilities
                         entry.Name = Path.GetFileName(srcFilename);
 
                         dstStream.PutNextEntry(entry);
-                        CopyStream(srcStream, dstStream);
+                        if (!CopyStream(srcStream, dstStream)) return false;
                     }
                 }
             }
@@ -266,7 +266,7 @@ namespace CyroRen.Utilities
                     {
                         using (FileStream dstStream = File.Create(dstFilename))
                         {
-                            CopyStream(srcStream, dstStream);
+                            if (!CopyStream(srcStream, dstStream)) return false;
                         }
                     }
                 }
@@ -284,7 +284,7 @@ namespace CyroRen.Utilities
                 {
                     using (BZip2OutputStream dstStream = new BZip2OutputStream(File.Create(dstFilename)))
                     {
-                        CopyStream(srcStream, dstStream);
+                        if (!CopyStream(srcStream, dstStream)) return false;
                     }
                 }
             }
@@ -301,7 +301,7 @@ namespace CyroRen.Utilities
                 {
                     using (FileStream dstStream = File.Create(dstFilename))
                     {
-                        CopyStream(srcStream, dstStream);
+                        if (!CopyStream(srcStream, dstStream)) return false;
                     }
                 }
             }
