@@ -18,7 +18,7 @@ namespace Tests
 {
 	/// <summary>
 	/// CyroRen.dll: the INI file, the message dialog, the HTTP client (against a small server of
-	/// its own), the zip helpers and the bitmap shape.
+	/// its own), the update file checks, the zip helpers and the bitmap shape.
 	/// </summary>
 	public class CyroRenTests : IDisposable
 	{
@@ -139,6 +139,35 @@ namespace Tests
 				WebRequest.DefaultWebProxy = proxy;
 			}
 			Assert.Equal(new List<string> { "GET http://updates.example/MUpdates//News_updateInfo.txt HTTP/1.1" }, mRequests);
+		}
+
+		[Fact]
+		public void UpdateAllInfos_OfAnUpdateOnAGivenConnection_KeepsItsCache()
+		{
+			string special = "CyroRenTests_" + Guid.NewGuid().ToString("N");
+			FtpWebUpdate update = new FtpWebUpdate(special, new HttpConnection("http://127.0.0.1", Serve("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"), "", ""));
+			update.UpdateFileAdd("News.rtf");
+			string folder = update.UpdatePathComplete.Replace('\\', Path.DirectorySeparatorChar);
+			try
+			{
+				update.UpdateAllInfos();
+				Assert.Contains("Exists=False", File.ReadAllText(Path.Combine(folder, "localUpdateInfoCache.ini")));
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
+		public void GetLocalBinVersion_LeavesTheBinaryUnloaded()
+		{
+			string bin = Path.Combine(mFolder, "UpdateInstallerv2.exe");
+			File.Copy(Path.Combine(Path.GetDirectoryName(typeof(CyroRenTests).Assembly.Location), "UpdateInstallerv2.exe"), bin);
+
+			Assert.Equal("0.0.0.0", new FtpWebUpdateFile(bin, mFolder, "").GetLocalBinVersion());
+			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+				Assert.NotEqual(bin, assembly.IsDynamic ? "" : assembly.Location);
 		}
 
 		[Fact]

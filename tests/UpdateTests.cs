@@ -115,6 +115,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CheckForUpdates_WithTheUpdateWindow_CallsTheCompletedHandlerOnceChecked()
+		{
+			string name = "UpdTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			ServeUpdate(name, "1.0.0", "Completed", DateTime.UtcNow);
+			FtpWebUpdateFile.UpdateStatus completedWith = FtpWebUpdateFile.UpdateStatus.Downloading;
+
+			NoMessage(delegate
+			{
+				FtpWebUpdater.CheckForUpdates(new List<string> { name + ".dll" }, true, delegate
+				{
+					completedWith = ((FtpWebUpdateFile)FindItem(DialogAnswerer.FindOpenForm<FtpWebUpdaterForm>(), name).Tag).InfoStatus;
+				});
+			});
+
+			Assert.Equal(FtpWebUpdateFile.UpdateStatus.UpdateAvailable, completedWith);
+			DialogAnswerer.FindOpenForm<FtpWebUpdaterForm>().Close();
+		}
+
+		[Fact]
 		public void NewsCheck_ShowsDownloadedNewsNewerThanNewsDateOnce()
 		{
 			DateTime date = DateTime.UtcNow.AddMinutes(-1);

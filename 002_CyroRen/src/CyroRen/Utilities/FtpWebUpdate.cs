@@ -161,6 +161,8 @@ namespace CyroRen.Utilities
             mFtpConnection = ftp;
 
             mUpdateFiles = new List<FtpWebUpdateFile>();
+
+            mLocalUpdateInfoCache = new Ini(MPath.PathCombine(UpdatePathComplete, @"localUpdateInfoCache.ini"));
         }
 
         public void ResetUpdateSpecialPath(string newSpecialPath)

@@ -601,7 +601,7 @@ namespace CyroRen.Utilities
 
             try
             {
-                Assembly localBin = Assembly.LoadFile(LocalBinFile);
+                AssemblyName localBin = AssemblyName.GetAssemblyName(LocalBinFile);
                 if (localBin != null)
                 {
                     string[] entries = localBin.FullName.Split(",".ToCharArray());
@@ -683,9 +683,15 @@ namespace CyroRen.Utilities
             //this is to only store the callback for the duration of the download...
             mCallback = callback;
             ftp.MessageReceived += new HttpConnectionEventHandler(ftp_MessageReceived);
-            ftp.Download(remoteFile, localFile);
-            mCallback = null;
-            ftp.MessageReceived -= new HttpConnectionEventHandler(ftp_MessageReceived);
+            try
+            {
+                ftp.Download(remoteFile, localFile);
+            }
+            finally
+            {
+                mCallback = null;
+                ftp.MessageReceived -= new HttpConnectionEventHandler(ftp_MessageReceived);
+            }
         }
 
         private void ftp_DownloadStatusChanged(object sender, Solvovex.Software.Networking.FileDownloadStatusChangedEventArgs e)

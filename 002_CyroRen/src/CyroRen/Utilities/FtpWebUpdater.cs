@@ -52,9 +52,16 @@ namespace CyroRen.Utilities
             webUpdate.UpdateFilesAdd(files, false);
             webUpdate.ShowUpdateWindow = showUpdateDialog;
 
-            //If we want to show the update dialog, the updates must not be checked in the background
+            //If we want to show the update dialog, the updates must not be checked in the background,
+            //so the completed handlers are called here once the check is done
             if (showUpdateDialog)
+            {
                 mBackgroundWorker_DoWork(null, new DoWorkEventArgs(files));
+                RunWorkerCompletedEventArgs completed = new RunWorkerCompletedEventArgs(null, null, false);
+                mBackgroundWorker_RunWorkerCompleted(null, completed);
+                if (workerCompleted != null)
+                    workerCompleted(null, completed);
+            }
             else
                 mBackgroundWorker.RunWorkerAsync(files);
 
@@ -154,12 +161,16 @@ namespace CyroRen.Utilities
                 webUpdate.Connect();
 
                 webUpdate.UpdateAllInfos();
-
-                webUpdate.Disconnect();
             }
             catch (Exception ex)
             {
                 string x = ex.ToString();
+                if (webUpdate.ShowUpdateWindow)
+                    MWResponse.TellError("Could not check for updates", ex.Message);
+            }
+            finally
+            {
+                webUpdate.Disconnect();
             }
         }
 
