@@ -117,6 +117,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Decompress_OverALongerFileLeavesOnlyTheUnpackedContent()
+		{
+			string file = s.Write("a.txt", "first");
+			foreach (Compression compression in new[] { Compression.Zip, Compression.GZip, Compression.Tar, Compression.BZip2 })
+			{
+				string packed = Path.Combine(s.Root, "a" + FileIO.GetCompressionExtension(compression));
+				Assert.True(FileIO.CompressFile(file, packed, compression, false));
+				string restored = s.Write("b.txt", "a longer second text");
+				Assert.True(FileIO.DecompressFile(packed, restored, false));
+				Assert.Equal("first", File.ReadAllText(restored));
+			}
+		}
+
+		[Fact]
 		public void ProtectedRevision_SurvivesMaxRevisionsExpiryWhileOlderUnprotectedOnesGo()
 		{
 			WatchItem watch = s.Watch();
@@ -151,6 +165,32 @@ namespace Tests
 			Assert.False(Directory.Exists(Path.Combine(watch.GetLocationWithinLibrary(), "sub")));
 			Revision revision = Assert.Single(watch.GetDocument(Path.Combine(s.Watched, "sub2", "a.txt")).GetRevisions());
 			Assert.Equal("1", File.ReadAllText(revision.RevisionFilename.FullFilename));
+		}
+
+		[Fact]
+		public void FolderRename_WithoutOverwriteKeepsTheFolderAlreadyThere()
+		{
+			Directory.CreateDirectory(Path.Combine(s.Watched, "sub"));
+			Directory.CreateDirectory(Path.Combine(s.Watched, "sub2"));
+			s.Write("sub2/b.txt", "b");
+
+			Assert.False(FileIO.RenameDirectory(Path.Combine(s.Watched, "sub"), Path.Combine(s.Watched, "sub2"), false));
+			Assert.Equal("b", File.ReadAllText(Path.Combine(s.Watched, "sub2", "b.txt")));
+		}
+
+		[Fact]
+		public void FolderCopy_GivesUpOnAFileLockedInASubfolderAndSaysSo()
+		{
+			Directory.CreateDirectory(Path.Combine(s.Watched, "sub"));
+			string locked = s.Write("sub/a.txt", "a");
+			bool copied = true;
+			Thread copy = new Thread(delegate() { copied = FileIO.CopyDirectory(s.Watched, Path.Combine(s.Root, "copy"), true); });
+			using (new FileStream(locked, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+			{
+				copy.Start();
+				Assert.True(copy.Join(30000), "the copy still waits for the locked file");
+			}
+			Assert.False(copied);
 		}
 
 		[Fact]

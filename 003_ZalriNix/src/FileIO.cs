@@ -95,8 +95,8 @@ namespace ZalriNix
         }
 
         /// <summary>
-        /// Any existing folder at the new path is deleted with its contents before the move. The
-        /// overwrite flag is not consulted here.
+        /// Any existing folder at the new path is deleted with its contents before the move when
+        /// overwrite is set; without it the rename fails and that folder stays.
         /// </summary>
         public static bool RenameDirectory(string oldFullFilename, string newFullFilename, bool overwrite)
         {
@@ -109,7 +109,11 @@ namespace ZalriNix
                     if (dNewInfo != null)
                     {
                         if (dNewInfo.Exists)
+                        {
+                            if (!overwrite)
+                                return false;
                             dNewInfo.Delete(true);
+                        }
                     }
                     dInfo.MoveTo(newFullFilename);
                     return true;
@@ -152,9 +156,11 @@ namespace ZalriNix
             }
 
             // loop through and copy all of the directories of the source folder into the target path
+            bool fullSuccess = true;
             DirectoryInfo[] subDirInfos = sourceDInfo.GetDirectories();
             for (int iDir = 0; iDir < subDirInfos.Length; iDir++)
-                CopyDirectory(subDirInfos[iDir].FullName, target + "\\" + subDirInfos[iDir].Name, overwrite);
+                if (!CopyDirectory(subDirInfos[iDir].FullName, target + "\\" + subDirInfos[iDir].Name, overwrite))
+                    fullSuccess = false;
             
             // once the directory structure is there, pop in all the files
             if (!targetDInfo.Exists)
@@ -165,13 +171,13 @@ namespace ZalriNix
 
             // attempt to copy all of the files in this directory over that we can, don't exit early
             // on any hiccup. just attempt to do as much as possible to get as much complete a seems possible.
-            bool fullSuccess = true;
-            // Each file is retried every 100 ms for as long as it throws an IOException, such as a
-            // sharing violation. This keeps retrying while a file stays locked. Any other
-            // exception marks the copy as partial and moves on to the next file.
+            // Each file is retried every 100 ms for up to 5 seconds while it throws an IOException,
+            // such as a sharing violation. A file still locked then, or any other exception, marks
+            // the copy as partial and moves on to the next file.
             FileInfo[] subFileInfos = sourceDInfo.GetFiles();
             for (int iFile = 0; iFile < subFileInfos.Length; iFile++)
             {
+                int tries = 0;
                 while (true)
                 {
                     try
@@ -193,8 +199,12 @@ namespace ZalriNix
                     catch (System.IO.IOException ex)
                     {
                         ex.ToString();
-                        System.Threading.Thread.Sleep(100);
-                        continue;
+                        if (++tries < 50)
+                        {
+                            System.Threading.Thread.Sleep(100);
+                            continue;
+                        }
+                        fullSuccess = false;
                     }
                     catch
                     {
@@ -299,7 +309,7 @@ namespace ZalriNix
                     {
                         // A failed move is retried once, only when the source is read-only: the
                         // flag is cleared, the move retried, and read-only restored on the new
-                        // file if it succeeded.
+                        // file if it succeeded, else on the source.
                         if ((fInfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                         {
                             fInfo.Attributes = FileAttributes.Normal;
@@ -310,7 +320,7 @@ namespace ZalriNix
                             }
                             catch
                             {
-                                fInfo.Attributes = FileAttributes.Normal;
+                                fInfo.Attributes = FileAttributes.ReadOnly;
                             }
                             finally
                             {
@@ -387,7 +397,7 @@ namespace ZalriNix
                             }
                             catch 
                             {
-                                fInfo.Attributes = FileAttributes.Normal;
+                                fInfo.Attributes = FileAttributes.ReadOnly;
                             }
                             finally
                             {
@@ -461,9 +471,9 @@ namespace ZalriNix
                         // supports only 1 contained file
                         if (entry != null)
                         {
-                            // OpenWrite does not truncate, so a longer existing destination keeps
-                            // its trailing bytes past the extracted data.
-                            using (FileStream fsOut = File.OpenWrite(dstFilename))
+                            // Create empties a longer existing destination, so none of its old
+                            // bytes are left past the extracted data.
+                            using (FileStream fsOut = File.Create(dstFilename))
                             {
                                 try
                                 {
@@ -533,7 +543,7 @@ namespace ZalriNix
                 {
                     try
                     {
-                        using (FileStream fsOut = File.OpenWrite(dstFilename))
+                        using (FileStream fsOut = File.Create(dstFilename))
                         {
                             try
                             {
@@ -611,7 +621,7 @@ namespace ZalriNix
                         TarEntry entry = tarIn.GetNextEntry();
                         if (entry != null)
                         {
-                            using (FileStream fsOut = File.OpenWrite(dstFilename))
+                            using (FileStream fsOut = File.Create(dstFilename))
                             {
                                 try
                                 {
@@ -680,7 +690,7 @@ namespace ZalriNix
                 {
                     try
                     {
-                        using (FileStream fsOut = File.OpenWrite(dstFilename))
+                        using (FileStream fsOut = File.Create(dstFilename))
                         {
                             try
                             {
