@@ -124,10 +124,24 @@ namespace Tests
 		}
 
 		[Fact]
-		public void PluginsUpdate_OfAPluginTheServerLacksTellsTheErrorAndLeavesItNeedingUpdate()
+		public void UpdateAllMajorVersionOld_OffersAPluginOfASingleDigitMajorVersion()
+		{
+			string name = "Nine" + mSuffix + "Plugin";
+			Compile(name, "9.0.0.0", false, PluginFile(name, name));
+
+			using (DialogAnswerer answerer = DialogAnswerer.MessageDialogs("&No"))
+			{
+				PluginManager.Instance.UpdateAllMajorVersionOld();
+				Assert.Equal(new[] { "Update plugins" }, answerer.Answered);
+			}
+		}
+
+		[Fact]
+		public void PluginsUpdate_OfAPluginTheServerLacksTellsTheErrorAndLeavesItInstalledNeedingUpdate()
 		{
 			string name = "Lost" + mSuffix + "Plugin";
-			Compile(name, "1.0.0.0", false, PluginFile(name, name));
+			string installed = PluginFile(name, name);
+			Compile(name, "1.0.0.0", false, installed);
 			System.Collections.Generic.SortedList<string, string> plugins = new System.Collections.Generic.SortedList<string, string>();
 			plugins.Add(name, "1.0.0.0");
 
@@ -143,6 +157,34 @@ namespace Tests
 				Assert.Equal("Needs update", DialogAnswerer.FindControl<ListView>(form).Items[0].SubItems[3].Text);
 				Assert.False(DialogAnswerer.FindButton(form, "Close").Enabled);
 			}
+			Assert.Equal("1.0.0.0", FileVersionInfo.GetVersionInfo(installed).FileVersion);
+		}
+
+		[Fact]
+		public void PluginsUpdate_TakesNoSecondClickOnUpdateWhileAnUpdateRuns()
+		{
+			string name = "Twice" + mSuffix + "Plugin";
+			Compile(name, "1.0.0.0", false, PluginFile(name, name));
+			Compile(name, "15.1.0.0", false, Path.Combine(mServers.FtpRoot, "Updates", name + ".dll"));
+			System.Collections.Generic.SortedList<string, string> plugins = new System.Collections.Generic.SortedList<string, string>();
+			plugins.Add(name, "1.0.0.0");
+
+			int sessions = 0;
+			using (PluginsUpdate form = new PluginsUpdate(plugins))
+			{
+				Label status = (Label)form.Controls.Find("FtpLabel", true)[0];
+				status.TextChanged += delegate
+				{
+					if (status.Text == "Initializing...")
+						sessions++;
+					// The user clicks Update again while the first click's update runs.
+					if (status.Text == "Connected and updating..." && sessions == 1)
+						DialogAnswerer.FindButton(form, "Update").PerformClick();
+				};
+				using (Timer user = UpdateAsAUser())
+					form.ShowDialog();
+			}
+			Assert.Equal(1, sessions);
 		}
 
 		/// <summary>

@@ -57,7 +57,7 @@ namespace ZalriNix
 		protected bool VerifyCoreVersion( string requiredVersion )
 		{
 			string version = Plugin.GetAssemblyVersion( typeof(Plugin) );
-			if( string.Compare( version, requiredVersion) < 0 )
+			if( new Version( version ).CompareTo( new Version( requiredVersion ) ) < 0 )
 			{
 				MessageBox.Show( Name + " requires ZalriNix.dll version " + requiredVersion + 
 					" or later.  You have version " + version + ".", "Version Error");

@@ -44,8 +44,8 @@ namespace ZalriNix
         {
             string assemblyVersion = "";
             assemblyVersion = Plugin.GetAssemblyVersion(fullPath);
-            assemblyVersion = assemblyVersion.Replace(".", "");
-            assemblyVersion = assemblyVersion.Substring(0, length);
+            // The major version is the part before the first dot, of any number of digits.
+            assemblyVersion = assemblyVersion.Split('.')[0];
             return Convert.ToInt32(assemblyVersion);
         }
 
@@ -139,8 +139,8 @@ namespace ZalriNix
                     catch (Exception)
                     {
                     }
-                    this.MountPlugins();
                 }
+                this.MountPlugins();
                 LibraryManager.ClosePreferenceFile(ini);
             }
         }

@@ -65,10 +65,13 @@ namespace ZalriNix
         /// <param name="e"></param>
         private void btnUpdate_Click(object sender, EventArgs e)
         {
+            // The status updates below let clicks through, so Update is off until this run ends.
+            btnUpdate.Enabled = false;
+            FTPLib.FTP ftp = null;
             try
             {
                 UpdateFtpStatus("Initializing...", true);
-                FTPLib.FTP ftp = new FTPLib.FTP("updates.example", "FTP_USER", "FTP_PASSWORD");
+                ftp = new FTPLib.FTP("updates.example", "FTP_USER", "FTP_PASSWORD");
                 // Set the passive or active mode first before connection.
                 UpdateFtpStatus("Setting passive mode...", false);
                 ftp.PassiveMode = FtpPassiveCheckBox.Checked;
@@ -93,20 +96,25 @@ namespace ZalriNix
                         //
                         string ftpFilename    = pluginName + ".dll";
                         //
-                        DownloadFile(ftp, item, ftpFilename, localUpdateFileFullName);
+                        if (!DownloadFile(ftp, item, ftpFilename, localUpdateFileFullName))
+                            continue;
                         //
                         sourceFilename = ArchiveOldVersion(pluginName, sourceFilePath, localUpdateFileFullName);
                         item.SubItems[2].Text = Plugin.GetAssemblyVersion(sourceFilename);
                     }
                     catch (Exception exc1) { MWResponse.TellError(exc1.Message); }
                 }
-                ftp.Disconnect();
                 UpdateFtpStatus("Done", false);
             }
             catch (Exception exc2) 
             {
                 UpdateFtpStatus("Disconnected", false);
                 MWResponse.TellError(exc2.Message); 
+            }
+            finally
+            {
+                if (ftp != null)
+                    ftp.Disconnect();
             }
 
 
@@ -119,6 +127,7 @@ namespace ZalriNix
             }
             //
             UpdateCloseButton.Enabled = allUpdated;
+            btnUpdate.Enabled = true;
         }
 
 
@@ -183,7 +192,8 @@ namespace ZalriNix
         /// <param name="item"></param>
         /// <param name="ftpFilename"></param>
         /// <param name="sourceFilename"></param>
-        private void DownloadFile(FTPLib.FTP ftp, ListViewItem item, string ftpFilename, string sourceFilename)
+        /// <returns>false when the download failed; the error has been shown.</returns>
+        private bool DownloadFile(FTPLib.FTP ftp, ListViewItem item, string ftpFilename, string sourceFilename)
         {
             try
             {
@@ -214,11 +224,13 @@ namespace ZalriNix
                 item.SubItems[3].Text = "Updated";
                 item.ImageKey = "PluginDownloadCurrent";
                 item.Checked = false;
+                return true;
             }
             catch (Exception exc) 
             { 
                 MWResponse.TellError(exc.Message);
                 item.Checked = false;
+                return false;
             }
         }
 
