@@ -15,13 +15,19 @@ namespace ZalriNix
                 TextWriter fileWriter = new StreamWriter( library.Location + "\\Library.Info" );
                 if( fileWriter != null )
                 {
-                    // These types are passed so the serializer can handle the watch items,
-                    // documents and revisions the library holds.
-                    Type[] extraTypes = { typeof( Library ), typeof( WatchItem ), typeof( Document ), typeof( Revision ), typeof( RevisionFilename ) };
-                    XmlSerializer xmlFormatter = new XmlSerializer( typeof( Library ), extraTypes );
-                    xmlFormatter.Serialize( fileWriter, library );
-                    fileWriter.Flush();
-                    fileWriter.Close();
+                    try
+                    {
+                        // These types are passed so the serializer can handle the watch items,
+                        // documents and revisions the library holds.
+                        Type[] extraTypes = { typeof( Library ), typeof( WatchItem ), typeof( Document ), typeof( Revision ), typeof( RevisionFilename ) };
+                        XmlSerializer xmlFormatter = new XmlSerializer( typeof( Library ), extraTypes );
+                        xmlFormatter.Serialize( fileWriter, library );
+                        fileWriter.Flush();
+                    }
+                    finally
+                    {
+                        fileWriter.Close();
+                    }
                     return true;
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
@@ -34,10 +35,12 @@ namespace ZalriNix
                     {
                         startWebUpdateProcess = Process.Start(p);
                         startWebUpdateProcess.WaitForExit(nTimeOut);
+                        startWebUpdateProcess.Dispose();
                     }
                     catch (Exception ex)
                     {
-                        if (ex.Message == "The operation was canceled by the user")
+                        // 1223 is ERROR_CANCELLED: the user declined the elevation prompt.
+                        if (ex is Win32Exception && ((Win32Exception)ex).NativeErrorCode == 1223)
                         {
                             if (MWResponse.AskYesNo("Would you like to disable FileHamster's \"Auto Check For Update\" feature?") == DialogResult.Yes)
                             {
@@ -62,7 +65,7 @@ namespace ZalriNix
             }
             catch (Exception ex)
             {
-                if (ex.Message == "The operation was canceled by the user")
+                if (ex is Win32Exception && ((Win32Exception)ex).NativeErrorCode == 1223)
                 {
                     if (MWResponse.AskYesNo("Would you like to disable FileHamster's \"Auto Check For Update\" feature?") == DialogResult.Yes)
                     {
@@ -91,6 +94,8 @@ namespace ZalriNix
                 if (FileIO.FileExists(Path.GetDirectoryName(Application.ExecutablePath) + @"\WebUpdateSvc.exe"))
                 {
                     Process startWebUpdateProcess = Process.Start(p);
+                    if (startWebUpdateProcess != null)
+                        startWebUpdateProcess.Dispose();
                 }
                 else
                 {
@@ -99,7 +104,7 @@ namespace ZalriNix
             }
             catch (Exception ex)
             {
-                if (ex.Message == "The operation was canceled by the user")
+                if (ex is Win32Exception && ((Win32Exception)ex).NativeErrorCode == 1223)
                 {
                     if (MWResponse.AskYesNo("Would you like to disable FileHamster's \"Auto Check For Update\" feature?") == DialogResult.Yes)
                     {
@@ -110,6 +115,10 @@ namespace ZalriNix
                             LibraryManager.ClosePreferenceFile(i);
                         }
                     }
+                }
+                else
+                {
+                    MWResponse.TellError("Could not check for web update!", ex.Message);
                 }
             }
 
