@@ -1,4 +1,4 @@
-// Stand-in for FTPLib.FTP, the third-party FTP client class that 003_ZalriNix/src/PluginsUpdate.cs
+// Stand-in for FTPLib.FTP, the third-party FTP client class that ZalriNix/src/PluginsUpdate.cs
 // uses to download plugin updates (no package registry serves it). It holds only the members
 // PluginsUpdate calls and hands each one on to the framework's FtpWebRequest.
 using System;

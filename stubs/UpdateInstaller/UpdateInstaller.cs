@@ -1,5 +1,5 @@
 // Stand-in for UpdateInstallerv2.exe, the product's separate update installer. FtpWebUpdater.InstallNewLocalUpdates
-// (002_CyroRen) starts it from the Updates folder with the arguments
+// (CyroRen) starts it from the Updates folder with the arguments
 //   "<program path>" <name> <restart: True/False> "<downloads folder>"
 // and exits the program. The update server stand-in (stubs/servers/start.sh) serves it as an update file, so the
 // update check installs it there. It waits until the program has exited, copies the downloaded files over the

@@ -1,8 +1,8 @@
 /*
  * Stand-in for kernel32.dll's GetLongPathName and GetShortPathName on Linux,
- * as declared in 003_ZalriNix/src/FileIO.cs (CharSet.Auto: Mono passes UTF-8).
+ * as declared in ZalriNix/src/FileIO.cs (CharSet.Auto: Mono passes UTF-8).
  * Linux has no 8.3 short names, so both give back the input path, with Win32's
- * return conventions. Mapped by 003_ZalriNix/ZalriNix.dll.config.
+ * return conventions. Mapped by ZalriNix/ZalriNix.dll.config.
  */
 #include <string.h>
 

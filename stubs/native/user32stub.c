@@ -1,8 +1,8 @@
 /*
  * Stand-in for user32.dll's AnimateWindow, DestroyIcon, RegisterWindowMessageA and
- * BroadcastSystemMessageA on Linux, as declared in 001_CalveRen/src/WinAPI.cs.
+ * BroadcastSystemMessageA on Linux, as declared in CalveRen/src/WinAPI.cs.
  * Nothing is animated or broadcast; each call reports success.
- * Mapped by 001_CalveRen/app.mono.config (CalveRen.exe.config).
+ * Mapped by CalveRen/app.mono.config (CalveRen.exe.config).
  */
 #include <ctype.h>
 #include <stddef.h>

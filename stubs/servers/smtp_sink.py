@@ -1,6 +1,6 @@
 #!/usr/bin/python3
 # Stand-in for the support mail server smtp.helpdesk.example (Utilities.CreateMessageWithAttachment,
-# 003_ZalriNix/src/Utilities.cs): an SMTP server (Debian python3-aiosmtpd) that keeps the raw
+# ZalriNix/src/Utilities.cs): an SMTP server (Debian python3-aiosmtpd) that keeps the raw
 # content of each message it receives as one .eml file in a folder. It delivers nothing further.
 # Usage: smtp_sink.py MAIL_DIR [HOST] [PORT]   (defaults 127.0.0.1 25); runs until SIGTERM/SIGINT.
 import os
