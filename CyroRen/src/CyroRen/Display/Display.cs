@@ -30,8 +30,8 @@ namespace CyroRen.Display {
         public static int GetMaxWidth(Point point) {
             // Screen.FromPoint picks the nearest monitor when the point lies on none. Bounds.Right
             // equals X plus Width.
-            var screenWidth = Screen.FromPoint(point);
-            return screenWidth.Bounds.Right;
+            var screen = Screen.FromPoint(point);
+            return screen.Bounds.Right;
         }
 
         /// <summary>
@@ -40,8 +40,8 @@ namespace CyroRen.Display {
         /// <param name="point">A screen point</param>
         /// <returns>The bottom edge of the screen the point is in.</returns>
         public static int GetMaxHeight(Point point) {
-            var screenHeight = Screen.FromPoint(point);
-            return screenHeight.Bounds.Bottom;
+            var screen = Screen.FromPoint(point);
+            return screen.Bounds.Bottom;
         }
     }
 }
