@@ -276,10 +276,9 @@ namespace CyroRen.Utilities
             get
             {
                 //cache is valid, file exists, status
-                bool infoDownloaded = ((mLocalUpdateInfoCache != null) &&
+                return ((mLocalUpdateInfoCache != null) &&
                                     (File.Exists(LocalUpdateInfoFilename)) &&
                                     (Convert.ToBoolean(mLocalUpdateInfoCache.GetString(LocalUpdateInfoFilename, "InfoDownloaded", "False"))));
-                return infoDownloaded;
             }
 
             set
