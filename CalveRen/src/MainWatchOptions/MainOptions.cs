@@ -114,12 +114,12 @@ namespace CalveRen.MainWatchOptions
 			if (mCoreOptions != null)
 			{
 				// Only plugin nodes carry a Plugin in Tag. The two header nodes have a null Tag.
-				Plugin y = OptionsTreeView.SelectedNode.Tag as Plugin;
-				if (y != null)
+				Plugin plugin = OptionsTreeView.SelectedNode.Tag as Plugin;
+				if (plugin != null)
 				{
 					OptionsPropertyGrid.Visible = true;
 					OptionsPluginRichTextBox.Visible = false;
-					OptionsPropertyGrid.SelectedObject = mCoreOptions.GetPluginOptions(y.GetOptionsType());
+					OptionsPropertyGrid.SelectedObject = mCoreOptions.GetPluginOptions(plugin.GetOptionsType());
 				}
 				else
 				{
