@@ -14,7 +14,7 @@ namespace CalveRen.Forms
 			{
 				// Value is in milliseconds and the timer counts ticks of 100 ms each, so 5000
 				// gives 50 ticks. Setting it also restarts the count.
-				mStayTime = (int)(value / 100);
+				mStayTime = value / 100;
 				mTimer = 0;
 			}
 		}
