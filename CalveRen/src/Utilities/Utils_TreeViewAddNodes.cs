@@ -72,14 +72,14 @@ namespace CalveRen.Utilities
             
 
             string[] fileBreakout = cleanFile.Split(Path.DirectorySeparatorChar);
-            string serverSubDir = optionalRootFolder ?? "";
+            string nodePath = optionalRootFolder ?? "";
             int j = 0;
             foreach (string s in fileBreakout)
             {
                 // Empty parts from leading or doubled backslashes are skipped.
                 if (s.Length > 0)
                 {
-                    serverSubDir = Path.Combine(serverSubDir, s);
+                    nodePath = Path.Combine(nodePath, s);
 
                     TreeNode node = FindNodeInTree(rootNode.Nodes, s);
 
@@ -92,7 +92,7 @@ namespace CalveRen.Utilities
                         if (NewNodeCallback != null)
                         {
                             // The handler runs before the node is placed under its parent.
-                            NewNodeCallback(file, serverSubDir, node);
+                            NewNodeCallback(file, nodePath, node);
                         }
                         InsertNode(rootNode, node);
                         rootNode = node;
