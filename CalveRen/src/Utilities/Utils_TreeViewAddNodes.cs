@@ -73,7 +73,6 @@ namespace CalveRen.Utilities
 
             string[] fileBreakout = cleanFile.Split(Path.DirectorySeparatorChar);
             string nodePath = optionalRootFolder ?? "";
-            int j = 0;
             foreach (string s in fileBreakout)
             {
                 // Empty parts from leading or doubled backslashes are skipped.
@@ -102,7 +101,6 @@ namespace CalveRen.Utilities
                         rootNode = node;
                     }
                 }
-                j++;
             }
 
             return rootNode;
@@ -158,7 +156,7 @@ namespace CalveRen.Utilities
                     return node;
                 }
             }
-            return null; ;
+            return null;
         }
 
 
