@@ -46,7 +46,7 @@ namespace ZalriNix
         // Get the current user's NT login name
         public static string GetNTUserName()
         {
-            string userName = System.Security.Principal.WindowsIdentity.GetCurrent().Name.ToString();
+            string userName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
 
             if (userName.IndexOf("\\") != -1)
                 userName = userName.Substring(userName.LastIndexOf("\\") + 1);
@@ -1334,7 +1334,7 @@ namespace ZalriNix
             // the caller can attach the file.
             FileIO.DeleteDirectory(tempInStorageFolder);
 
-            e.Result = (string) compressedFile;
+            e.Result = compressedFile;
         }
 
         public static string GetOriginalFilename(string repositoryFilename)
@@ -1686,7 +1686,7 @@ namespace ZalriNix
             try
             {
                 client.Send(msg);
-                e.Result = (bool)true;
+                e.Result = true;
                 return;
             }
             catch (Exception ex)
@@ -1699,7 +1699,7 @@ namespace ZalriNix
                 data.Dispose();
             }
 
-            e.Result = (bool)false;
+            e.Result = false;
             return;
         }
     }
