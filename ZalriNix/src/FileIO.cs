@@ -1098,8 +1098,7 @@ namespace ZalriNix
                 if (sourceFullFilename.Length >= 260)
                     return false;
 
-                string sourcePathName = "";
-                sourcePathName = sourceFullFilename.Substring(0, sourceFullFilename.LastIndexOf(Path.DirectorySeparatorChar));
+                string sourcePathName = sourceFullFilename.Substring(0, sourceFullFilename.LastIndexOf(Path.DirectorySeparatorChar));
                 if (sourcePathName.Length >= 248) // at least 8 chars for a file name and extension, with the "." and the trailing "\" = 12 extra chars
                     return false;
             }

@@ -253,9 +253,7 @@ namespace ZalriNix
 
 			// Combine to get the full path to the watch location
 			// in the library
-			string watchContainerLocation = Path.Combine(libraryLocation, watchContainerName);
-
-			return watchContainerLocation;
+			return Path.Combine(libraryLocation, watchContainerName);
 		}
 
 		//=========================================================================
@@ -310,9 +308,7 @@ namespace ZalriNix
 		/// <returns></returns>
 		public static WatchItem Load(string WatchFilename)
 		{
-			WatchItem watchItem = null;
-
-			watchItem = new WatchItem(null);
+			WatchItem watchItem = new WatchItem(null);
 			watchItem.mPropertiesInfo = WatchFilename;
 
 			// This overload builds the item with no parent library. The library-dependent methods
@@ -386,9 +382,7 @@ namespace ZalriNix
         
         public static WatchItem Load(Library parent, string libraryWatchlocation)
 		{
-			WatchItem watchItem = null;
-
-			watchItem = new WatchItem(parent);
+			WatchItem watchItem = new WatchItem(parent);
 			watchItem.mPropertiesInfo = GenerateWatchInfoFilename(libraryWatchlocation);
 
 			if(watchItem.LoadOptions())
@@ -892,9 +886,7 @@ namespace ZalriNix
 
 		internal Document GetOrCreateDocumentHandle(string longFullPath)
 		{
-			Document document = null;
-			
-			document = GetDocument(longFullPath);
+			Document document = GetDocument(longFullPath);
 			if(document == null)
 			{
 				document = GetDocumentByDetectedTempFile(longFullPath);
