@@ -70,8 +70,8 @@ namespace ZalriNix
             {
                 // The worker is cleared only on error, so the next Enqueue starts a fresh one.
                 mWorker = null;
-                ErrorReportForm test = new ErrorReportForm( e.Error, "Continue", "" );
-                test.ShowDialog();
+                ErrorReportForm errorReport = new ErrorReportForm( e.Error, "Continue", "" );
+                errorReport.ShowDialog();
             }    
 
         }
