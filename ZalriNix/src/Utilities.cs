@@ -1168,7 +1168,7 @@ namespace ZalriNix
         // Helper function to generate a location of a given object in the repository
         public static string GetRepositoryLocation(object obj)
         {
-            string library = "";
+            string location = "";
             Library lib = null;
 
             try
@@ -1178,22 +1178,22 @@ namespace ZalriNix
                 {
                     // Stored names swap "\" for "~" and later drop ":", so "C:\Work" is kept under
                     // "<library>\C~Work".
-                    library = watchItem.FullFilename.Replace("\\", "~");
+                    location = watchItem.FullFilename.Replace("\\", "~");
                     lib = watchItem.GetLibrary();
                 }
 
                 Subfolder subFolder = obj as Subfolder;
                 if (subFolder != null)
                 {
-                    library = subFolder.GetWatchItem().FullFilename.Replace("\\", "~");
-                    library = System.IO.Path.Combine(library, subFolder.SubFolder);
+                    location = subFolder.GetWatchItem().FullFilename.Replace("\\", "~");
+                    location = System.IO.Path.Combine(location, subFolder.SubFolder);
                     lib = subFolder.GetLibrary();
                 }
 
                 Document doc = obj as Document;
                 if (doc != null)
                 {
-                    library = doc.GetWatchItem().FullFilename.Replace("\\", "~");
+                    location = doc.GetWatchItem().FullFilename.Replace("\\", "~");
                     lib = doc.GetLibrary();
                 }
 
@@ -1202,20 +1202,20 @@ namespace ZalriNix
                 {
                     // A revision's own full file name stays unchanged apart from the ":" removal
                     // below.
-                    library = revision.RevisionFilename.FullFilename;
+                    location = revision.RevisionFilename.FullFilename;
                     lib = revision.GetLibrary();
                 }
 
                 // Any failure, including an object with no library where lib stays null, is
                 // swallowed and the partly built string is returned.
-                library = library.Replace(":", "");
-                library = System.IO.Path.Combine(lib.Location, library);
+                location = location.Replace(":", "");
+                location = System.IO.Path.Combine(lib.Location, location);
             }
             catch
             {
             }
 
-            return library;
+            return location;
         }
 
         public static string SaveObjectInfoToFile(object selectedItem)
@@ -1316,9 +1316,9 @@ namespace ZalriNix
                     {
                         // The percentage is measured against all files found, not just the Info
                         // files, so it can stay below 100.
-                        int campletion = ((i++) * 100) / allFilesInFolder.Length;
+                        int completion = ((i++) * 100) / allFilesInFolder.Length;
                         string currentFile = file.Substring(objLocationWithinLibrary.Length).Trim(Path.DirectorySeparatorChar);
-                        worker.ReportProgress(campletion, currentFile);
+                        worker.ReportProgress(completion, currentFile);
 
                         string partialInfoFile = file.Replace(library.Location, tempInStorageFolder);
                         FileIO.CopyFile(file, partialInfoFile, true);
@@ -1341,7 +1341,7 @@ namespace ZalriNix
         {
             string filename = "";
             string repositoryName = PathGetFileName(repositoryFilename);
-            string repositoryNameExtension = PathGetDirectoryPath(repositoryFilename);
+            string repositoryDirectory = PathGetDirectoryPath(repositoryFilename);
             // Names with no "~" give an empty string.
             int index = repositoryName.IndexOf("~");
             if (index != -1)
@@ -1367,10 +1367,10 @@ namespace ZalriNix
 
         public static string GetOriginalDocumentFilename(string repositoryFilename)
         {
-            string library = "";
+            string folder = "";
             string filename = "";
             string repositoryName = PathGetFileName(repositoryFilename);
-            string repositoryNameExtension = PathGetDirectoryPath(repositoryFilename);
+            string repositoryDirectory = PathGetDirectoryPath(repositoryFilename);
             string revisionMarker = RevisionFilename.GetRevisionMarker(repositoryName);
             if (revisionMarker.Length > 0)
                 filename = RevisionFilename.GetRevisionFilename(repositoryName);
@@ -1379,12 +1379,12 @@ namespace ZalriNix
 
             if (filename.Length > 0)
             {
-                if (repositoryNameExtension.IndexOf("~", StringComparison.CurrentCultureIgnoreCase) != -1)
+                if (repositoryDirectory.IndexOf("~", StringComparison.CurrentCultureIgnoreCase) != -1)
                 {
                     // The library root is the parent of the directory that holds the last "~" in
                     // the stored directory path; everything below it is the encoded original
                     // location.
-                    string libraryRoot = Path.GetDirectoryName(repositoryNameExtension.Substring(0, repositoryNameExtension.LastIndexOf("~")));
+                    string libraryRoot = Path.GetDirectoryName(repositoryDirectory.Substring(0, repositoryDirectory.LastIndexOf("~")));
                     // driveName is the first path segment after the library root, e.g. root
                     // "D:\Lib" and "D:\Lib\C~Work\a\f.txt.DocumentInfo" give "C~Work".
                     string driveName = repositoryFilename.Substring(libraryRoot.TrimEnd(Path.DirectorySeparatorChar).Length + 1);
@@ -1393,37 +1393,37 @@ namespace ZalriNix
 
                     // The part after the drive segment is kept as written, so "D:\Lib\C~Work\a"
                     // gives "a".
-                    string relativePathAndFile = repositoryNameExtension.Substring(libraryRoot.TrimEnd(Path.DirectorySeparatorChar).Length + 1 + driveName.Length).Trim(Path.DirectorySeparatorChar);
-                    library = driveName.Replace('~', Path.DirectorySeparatorChar);
+                    string relativePathAndFile = repositoryDirectory.Substring(libraryRoot.TrimEnd(Path.DirectorySeparatorChar).Length + 1 + driveName.Length).Trim(Path.DirectorySeparatorChar);
+                    folder = driveName.Replace('~', Path.DirectorySeparatorChar);
                     // A name starting with "~" gets no drive colon: "~~" is a UNC share, one "~"
                     // has no drive letter (as on Linux); otherwise the first character is the
                     // drive letter, so "C\Work" becomes "C:\Work".
                     if (driveName.StartsWith("~"))
-                        library = Path.Combine(library, relativePathAndFile);
-                    else if (!library.StartsWith(@"\\"))
+                        folder = Path.Combine(folder, relativePathAndFile);
+                    else if (!folder.StartsWith(@"\\"))
                     {
-                        library = Path.Combine(library.Substring(0, 1) + @":" + library.Substring(1), relativePathAndFile);
+                        folder = Path.Combine(folder.Substring(0, 1) + @":" + folder.Substring(1), relativePathAndFile);
                     }
 
                     // When the rebuilt folder already ends with the file name it is cut off so
                     // that Combine does not add it twice; a bare "C:" gets its separator back so
                     // it stays a drive root.
-                    if (library.EndsWith(Path.DirectorySeparatorChar + filename))
+                    if (folder.EndsWith(Path.DirectorySeparatorChar + filename))
                     {
-                        library = (library.Substring(0, library.Length - filename.Length)).TrimEnd(Path.DirectorySeparatorChar);
-                        if (library.EndsWith(":"))
-                            library += Path.DirectorySeparatorChar;
+                        folder = (folder.Substring(0, folder.Length - filename.Length)).TrimEnd(Path.DirectorySeparatorChar);
+                        if (folder.EndsWith(":"))
+                            folder += Path.DirectorySeparatorChar;
                     }
                 }
-                else if (repositoryNameExtension.IndexOf(@"\.Backups", StringComparison.CurrentCultureIgnoreCase) != -1)
+                else if (repositoryDirectory.IndexOf(@"\.Backups", StringComparison.CurrentCultureIgnoreCase) != -1)
                 {
-                    library = repositoryNameExtension.Replace(@"\.Backups", @"\");
-                    library = library.Trim(@"\".ToCharArray());
+                    folder = repositoryDirectory.Replace(@"\.Backups", @"\");
+                    folder = folder.Trim(@"\".ToCharArray());
                 }
 
-                // Both cases end here; when neither matched, library stays empty and only the file
+                // Both cases end here; when neither matched, folder stays empty and only the file
                 // name comes back.
-                return Path.Combine(library, filename);
+                return Path.Combine(folder, filename);
             }
             // Names with no revision marker and no ".DocumentInfo" suffix give an empty string.
             return "";
