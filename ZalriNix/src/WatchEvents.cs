@@ -24,15 +24,15 @@ namespace ZalriNix
 		public delegate void DocumentRenamedEvent(Document document, string oldFilename, string newFilename);
 		public event DocumentRenamedEvent mEvent_DocumentRenamed;
 
-		/// <summary>
-		/// Validate events take a bool result. A listener returning false vetoes the file change,
-		/// and when nobody is attached the change is allowed.
-		/// </summary>
 		public delegate void WatchItemEvent(WatchItem watchItem);
 		public event WatchItemEvent mEvent_WatchItemCreated;
 		public event WatchItemEvent mEvent_WatchItemUpdated;
 		public event WatchItemEvent mEvent_WatchItemDeleted;
 
+		/// <summary>
+		/// Validate events take a bool result. A listener returning false vetoes the file change,
+		/// and when nobody is attached the change is allowed.
+		/// </summary>
 		public delegate bool EventHandlerEvent(WatchItem watchItem, string filename);
 		public delegate bool EventHandlerRenamedEvent(WatchItem watchItem, string newFilename, string oldFilename);
 
