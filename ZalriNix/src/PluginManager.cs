@@ -234,32 +234,32 @@ namespace ZalriNix
         public void UpdateAllMajorVersionOld()
         {
             PluginsUpdate update;
-            string startupPath = Path.Combine(System.Windows.Forms.Application.StartupPath, "plugins");
-            if (Directory.Exists(startupPath))
+            string pluginsPath = Path.Combine(System.Windows.Forms.Application.StartupPath, "plugins");
+            if (Directory.Exists(pluginsPath))
             {
                 WELRINOR_Ini ini = LibraryManager.OpenPreferenceFile("settings.ini");
                 if (ini != null)
                 {
-                    if (FileIO.DirectoryExists(startupPath))
+                    if (FileIO.DirectoryExists(pluginsPath))
                     {
                         // Keyed by file name without extension and kept sorted, so the prompt
                         // lists names in order. The value is the full version string handed to
                         // PluginsUpdate.
                         SortedList<string, string> plugins = new SortedList<string, string>();
-                        foreach (string str in Directory.GetDirectories(startupPath))
+                        foreach (string folder in Directory.GetDirectories(pluginsPath))
                         {
-                            string[] files = Directory.GetFiles(str, "*.dll");
-                            foreach (string str2 in files)
+                            string[] files = Directory.GetFiles(folder, "*.dll");
+                            foreach (string file in files)
                             {
                                 try
                                 {
-                                    string key = Path.GetFileNameWithoutExtension(str2);
-                                    string version = Plugin.GetAssemblyVersion(str2);
-                                    int assemblyVersion = this.GetAssemblyVersion(str2, 2);
+                                    string key = Path.GetFileNameWithoutExtension(file);
+                                    string version = Plugin.GetAssemblyVersion(file);
+                                    int assemblyVersion = this.GetAssemblyVersion(file, 2);
                                     // Only file names containing "plugin" in any case are listed.
                                     // A name already taken from an earlier folder is not added
                                     // again, and a file whose version cannot be read is skipped.
-                                    if (((assemblyVersion < CurrentMajorVersion) && !plugins.ContainsKey(key)) && Path.GetFileName(str2).ToLower().Contains("plugin"))
+                                    if (((assemblyVersion < CurrentMajorVersion) && !plugins.ContainsKey(key)) && Path.GetFileName(file).ToLower().Contains("plugin"))
                                     {
                                         plugins.Add(key, version);
                                     }
@@ -271,12 +271,12 @@ namespace ZalriNix
                         }
                         if (plugins.Count > 0)
                         {
-                            string str3 = "";
-                            foreach (string str4 in plugins.Keys)
+                            string pluginList = "";
+                            foreach (string pluginName in plugins.Keys)
                             {
-                                str3 = str3 + "           " + str4 + "\n";
+                                pluginList = pluginList + "           " + pluginName + "\n";
                             }
-                            if (CyroRen.WELRINORResponse.MWResponse.AskYesNo("Update plugins", "The following plugins need to be updated to be compatible with this new major version.", "   Do you want to update these now?\n" + str3) == System.Windows.Forms.DialogResult.Yes)
+                            if (CyroRen.WELRINORResponse.MWResponse.AskYesNo("Update plugins", "The following plugins need to be updated to be compatible with this new major version.", "   Do you want to update these now?\n" + pluginList) == System.Windows.Forms.DialogResult.Yes)
                             {
                                 update = new PluginsUpdate(plugins);
                                 update.ShowDialog();
