@@ -42,8 +42,7 @@ namespace ZalriNix
 
         private int GetAssemblyVersion(string fullPath, int length)
         {
-            string assemblyVersion = "";
-            assemblyVersion = Plugin.GetAssemblyVersion(fullPath);
+            string assemblyVersion = Plugin.GetAssemblyVersion(fullPath);
             // The major version is the part before the first dot, of any number of digits.
             assemblyVersion = assemblyVersion.Split('.')[0];
             return Convert.ToInt32(assemblyVersion);
@@ -185,10 +184,7 @@ namespace ZalriNix
             }
             catch
             {
-                string title = "Plugin Load Error";
-                string singleOption = plugin.Name;
-                string[] options = new string[] { "There has been an error loading ", plugin.Name, " version ", plugin.Version, " with this version of File Hamster.\nPlease make sure you are using the latest version of the plugin.\n\nWould you like to check for an update now?" };
-                if (CyroRen.WELRINORResponse.MWResponse.AskYesNo(title, singleOption, string.Concat(options)) == System.Windows.Forms.DialogResult.Yes)
+                if (CyroRen.WELRINORResponse.MWResponse.AskYesNo("Plugin Load Error", plugin.Name, "There has been an error loading " + plugin.Name + " version " + plugin.Version + " with this version of File Hamster.\nPlease make sure you are using the latest version of the plugin.\n\nWould you like to check for an update now?") == System.Windows.Forms.DialogResult.Yes)
                 {
                     plugin.CheckForUpdate();
                 }
