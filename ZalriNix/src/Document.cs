@@ -231,8 +231,7 @@ namespace ZalriNix
 
         public static Document Load(Subfolder parent, string DocumentInfoFullFilename)
 		{
-			Document newDocument = null;
-			newDocument = Load(parent, DocumentInfoFullFilename, "Document");
+			Document newDocument = Load(parent, DocumentInfoFullFilename, "Document");
 			parent.AddDocument(newDocument, false);
 			return newDocument;
 		}
@@ -336,8 +335,7 @@ namespace ZalriNix
 			// and source C:\w\a\b.txt give a\b.txt.DocumentInfo under the watch container.
 			string forbiddenOriginalRootPath = sourceFullFilename.Substring(subfolder.GetWatchItem().WatchPath.Length).Trim(Path.DirectorySeparatorChar);
 			string documentInfoFile = forbiddenOriginalRootPath + ".DocumentInfo";
-			string path = Path.Combine(location,documentInfoFile);
-            return path;
+            return Path.Combine(location,documentInfoFile);
 		}
 
 		public override bool Save()
@@ -674,8 +672,7 @@ namespace ZalriNix
             // Make sure we are supposed to process events.
             if (!mHaltEvents)
             {
-                int delayMilliseconds = 1000;
-				delayMilliseconds = (int)this.Delay_CreateRevision.TotalMilliseconds;
+                int delayMilliseconds = (int)this.Delay_CreateRevision.TotalMilliseconds;
 
 				DateTime now;
 				DateTime then;
@@ -910,7 +907,7 @@ namespace ZalriNix
 	        }
         
         	// Max out of 100 miliseconds.
-        	mEnableEventsTimer = new System.Threading.Timer(new TimerCallback(this.TimerCallback_EnableEvents), null, (int)100, 0);
+        	mEnableEventsTimer = new System.Threading.Timer(new TimerCallback(this.TimerCallback_EnableEvents), null, 100, 0);
         }
         
         public void HaltEvents(bool value)
