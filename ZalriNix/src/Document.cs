@@ -333,8 +333,8 @@ namespace ZalriNix
 			string location = Path.Combine(rootLocation,watchContainerPath);
 			// The info file mirrors the source's path relative to the watch root; e.g. watch C:\w
 			// and source C:\w\a\b.txt give a\b.txt.DocumentInfo under the watch container.
-			string forbiddenOriginalRootPath = sourceFullFilename.Substring(subfolder.GetWatchItem().WatchPath.Length).Trim(Path.DirectorySeparatorChar);
-			string documentInfoFile = forbiddenOriginalRootPath + ".DocumentInfo";
+			string relativeSourcePath = sourceFullFilename.Substring(subfolder.GetWatchItem().WatchPath.Length).Trim(Path.DirectorySeparatorChar);
+			string documentInfoFile = relativeSourcePath + ".DocumentInfo";
             return Path.Combine(location,documentInfoFile);
 		}
 
