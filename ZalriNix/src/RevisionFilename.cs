@@ -333,14 +333,14 @@ namespace ZalriNix
             switch (storageLocation)
             {
                 case RevisionStorageLocation.Library:
-                    string watchItem = folder.GetWatchItem().FullFilename;
-                    string libraryName = RevisionFilename.GenerateLibraryWatchContainer(watchItem);
+                    string watchItemFullFilename = folder.GetWatchItem().FullFilename;
+                    string watchContainer = RevisionFilename.GenerateLibraryWatchContainer(watchItemFullFilename);
                     string archiveRoot = folder.GetLibrary().Location;
-                    string subdirectory = folder.GetWatchItem().WatchPath;
+                    string watchPath = folder.GetWatchItem().WatchPath;
                     // The folder's path relative to the watch path, e.g. watch D:\W with folder
                     // D:\W\sub gives "sub". This assumes FullPath starts with WatchPath.
-                    string subtree = folder.FullPath.Substring(subdirectory.Length).Trim(Path.DirectorySeparatorChar);
-                    location = Path.Combine(archiveRoot, libraryName);
+                    string subtree = folder.FullPath.Substring(watchPath.Length).Trim(Path.DirectorySeparatorChar);
+                    location = Path.Combine(archiveRoot, watchContainer);
                     if (subtree.Length > 0)
                     {
                         location = Path.Combine(location, subtree);
