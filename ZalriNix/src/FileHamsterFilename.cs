@@ -15,8 +15,8 @@ namespace ZalriNix
             if (IsFileHamsterSystemPath(filename))
             {
                 string root = GetLibraryRoot(filename);
-                string IO = filename.Substring(0, filename.IndexOf(root));
-                return IO.TrimEnd("\\".ToCharArray());
+                string libraryIOPath = filename.Substring(0, filename.IndexOf(root));
+                return libraryIOPath.TrimEnd("\\".ToCharArray());
             }
             else if (IsLibrary(filename))
             {
@@ -29,13 +29,13 @@ namespace ZalriNix
         {
             if (IsFileHamsterSystemPath(filename))
             {
-                string IO = FileHamsterFilename.GetLibraryIOPath(filename);
-                int index = IO.Length + 1;
+                string libraryIOPath = FileHamsterFilename.GetLibraryIOPath(filename);
+                int index = libraryIOPath.Length + 1;
                 // The segment just after the library folder is the watch folder. If there is no
                 // later backslash, the length is negative and Substring throws.
                 int length = filename.IndexOf("\\", index) - index;
-                string project = filename.Substring(index, length).TrimEnd("\\".ToCharArray());
-                return IO + "\\" + project;
+                string watchFolder = filename.Substring(index, length).TrimEnd("\\".ToCharArray());
+                return libraryIOPath + "\\" + watchFolder;
             }
             return "";
         }
