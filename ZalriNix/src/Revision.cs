@@ -172,12 +172,12 @@ namespace ZalriNix
         {
           // A file is accepted when it has none of the hidden, system or temporary attributes. The
           // watch item setting below overrides this check.
-          bool bIgnoreAttributeFilter =
+          bool bPassesAttributeFilter =
             (fi.Attributes & (FileAttributes.Hidden | FileAttributes.System | FileAttributes.Temporary)) == 0;
 
-          bIgnoreAttributeFilter |= parent.GetWatchItem().RevisionHiddenAndSystemFiles;
+          bPassesAttributeFilter |= parent.GetWatchItem().RevisionHiddenAndSystemFiles;
 
-          if (bIgnoreAttributeFilter)
+          if (bPassesAttributeFilter)
           {
             // must create revision with date stamp BEFORE copying to keep the dates synchronized
             Revision revision = new Revision(parent, DateTime.Now, bShowBubble);
