@@ -503,8 +503,7 @@ namespace ZalriNix
 
         public List<WatchItem> GetWatchItems()
         {
-            List<WatchItem> watchItems = new List<WatchItem>( mWatchItems );
-            return watchItems;
+            return new List<WatchItem>( mWatchItems );
         }
 
         public WatchItem GetWatchItem( string fullFilename )

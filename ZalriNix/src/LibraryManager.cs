@@ -226,8 +226,7 @@ namespace ZalriNix
 
         public List<Library> GetLibraries()
         {
-            List<Library> libraries = new List<Library>(mLibraries);
-            return libraries;
+            return new List<Library>(mLibraries);
         }
 
 
