@@ -126,15 +126,13 @@ namespace ZalriNix
 
         public static void CheckForWebUpdateAndWait(string updateFile, int timeout)
         {
-            string webAddress = "";
-            webAddress = "http://www.updates.example/FileHamster/Downloads/Files/";
+            string webAddress = "http://www.updates.example/FileHamster/Downloads/Files/";
             WebUpdateShellExecWait(webAddress + updateFile, timeout);
         }
 
         public static void CheckForWebUpdate(string updateFile)
         {
-            string webAddress = "";
-            webAddress = "http://www.updates.example/FileHamster/Downloads/Files/";
+            string webAddress = "http://www.updates.example/FileHamster/Downloads/Files/";
             WebUpdateShellExec(webAddress + updateFile);
         }
 
