@@ -37,7 +37,7 @@ namespace ZalriNix
 		public WELRINOR_IniSection() 
 		{
 			mSection = "";
-            mKeys = new ArrayList();;
+            mKeys = new ArrayList();
 		}
         
         public int CountKeys()
