@@ -5,7 +5,6 @@ using CyroRen.WELRINORResponse;
 
 namespace ZalriNix
 {
-  namespace Properties { }
   #region Enums
   /// <summary>
   /// Selects the save pattern used when a document is written: direct, detected, or through a
