@@ -85,7 +85,7 @@ namespace ZalriNix.Forms
 		{
 			// With no stored preference, watch-file-type is preselected. A stored name matching no
 			// case leaves the designer default, watch-file.
-			string name = AskWatchFileTypeRadioButton.Name.ToString();
+			string name = AskWatchFileTypeRadioButton.Name;
 
 			WELRINOR_Ini ini = LibraryManager.OpenPreferenceFile("settings.ini");
 			
@@ -154,22 +154,22 @@ namespace ZalriNix.Forms
 				{
 					// The control Name is what gets stored, so renaming a button stops old
 					// settings from matching in InitializeDefaults.
-					ini.PutString( "PRC", "AskWatchTypeDefault", AskIgnoreFileRadioButton.Name.ToString() );
+					ini.PutString( "PRC", "AskWatchTypeDefault", AskIgnoreFileRadioButton.Name );
 				}
 
 				if( this.AskIgnoreFileType == true )
 				{
-					ini.PutString( "PRC", "AskWatchTypeDefault", AskIgnoreFileTypeRadioButton.Name.ToString() );
+					ini.PutString( "PRC", "AskWatchTypeDefault", AskIgnoreFileTypeRadioButton.Name );
 				}
 
 				if( this.AskWatchFile == true )
 				{
-					ini.PutString( "PRC", "AskWatchTypeDefault", AskWatchFileRadioButton.Name.ToString() );
+					ini.PutString( "PRC", "AskWatchTypeDefault", AskWatchFileRadioButton.Name );
 				}
 
 				if( this.AskWatchFileType == true )
 				{
-					ini.PutString( "PRC", "AskWatchTypeDefault", AskWatchFileTypeRadioButton.Name.ToString() );
+					ini.PutString( "PRC", "AskWatchTypeDefault", AskWatchFileTypeRadioButton.Name );
 				}
 
 				LibraryManager.ClosePreferenceFile( ini );
