@@ -855,7 +855,7 @@ namespace ZalriNix
                     "Moving Existing Revisions",
                     "Please wait while FileHamster moves the existing revisions to the new location.",
                     SetRevisionStorageLocation_Worker, revisionsToMove, true);
-                System.Windows.Forms.DialogResult result = dialog.ShowDialog();
+                dialog.ShowDialog();
                 dialog.Dispose();
             }
         }
