@@ -58,22 +58,22 @@ namespace ZalriNix
             {
                 // Only DLLs inside subfolders of plugins are scanned, not files placed directly in
                 // plugins.
-                foreach (string str2 in Directory.GetDirectories(path))
+                foreach (string folder in Directory.GetDirectories(path))
                 {
-                    files = Directory.GetFiles(str2, "*.dll");
-                    foreach (string str3 in files)
+                    files = Directory.GetFiles(folder, "*.dll");
+                    foreach (string file in files)
                     {
                         Type type = null;
                         try
                         {
-                            string name = Path.GetFileNameWithoutExtension(str3);
-                            assembly = Assembly.LoadFile(str3);
+                            string name = Path.GetFileNameWithoutExtension(file);
+                            assembly = Assembly.LoadFile(file);
                             if (assembly != null)
                             {
                                 type = assembly.GetType(name + ".Plugin");
                                 if ((type != null) && (type.FullName != "ZalriNix.Plugin"))
                                 {
-                                    list.Add(str3);
+                                    list.Add(file);
                                 }
                             }
                         }
@@ -98,13 +98,13 @@ namespace ZalriNix
             WELRINOR_Ini ini = LibraryManager.OpenPreferenceFile("settings.ini");
             if (ini != null)
             {
-                foreach (string str in pluginFilenames)
+                foreach (string filename in pluginFilenames)
                 {
                     Type type = null;
                     try
                     {
-                        string name = Path.GetFileNameWithoutExtension(str);
-                        assembly = Assembly.LoadFile(str);
+                        string name = Path.GetFileNameWithoutExtension(filename);
+                        assembly = Assembly.LoadFile(filename);
                         if (assembly != null)
                         {
                             type = assembly.GetType(name + ".Plugin");
