@@ -121,7 +121,7 @@ namespace ZalriNix
         {
             get
             {
-                return Application.ExecutablePath.ToString();
+                return Application.ExecutablePath;
             }
         }
         public static bool IsInstalled
@@ -147,12 +147,12 @@ namespace ZalriNix
                 Microsoft.Win32.RegistryKey rootKey = Microsoft.Win32.Registry.LocalMachine;
                 try
                 {
-                    Microsoft.Win32.RegistryKey keyZero = rootKey.OpenSubKey(@"SOFTWARE\SyvoTo\FileHamster", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+                    Microsoft.Win32.RegistryKey installKey = rootKey.OpenSubKey(@"SOFTWARE\SyvoTo\FileHamster", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
 
-                    if (keyZero != null)
+                    if (installKey != null)
                     {
-                        using (keyZero)
-                            return keyZero.GetValue("InstallLocation") as string;
+                        using (installKey)
+                            return installKey.GetValue("InstallLocation") as string;
                     }
                 }
                 catch (Exception ex)
@@ -171,10 +171,10 @@ namespace ZalriNix
         public static string GetPreferancesPath(bool force)
         {
             string path = "";
-            bool isFalse = IsInstalled || force;
+            bool bUserAppData = IsInstalled || force;
             // Installed or Program Files builds store preferences in per-user app data. Other
             // builds store them beside the executable.
-            if (isFalse || Application.StartupPath.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)))
+            if (bUserAppData || Application.StartupPath.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)))
             {
                 path = Path.GetDirectoryName(Application.UserAppDataPath);
             }
@@ -192,9 +192,7 @@ namespace ZalriNix
         }
         public static string BuildDefaultPreferenceFilename(string name)
         {
-            string filename = "";
-            filename = Path.Combine(GetPreferancesPath(false), name);
-            return filename;
+            return Path.Combine(GetPreferancesPath(false), name);
         }
         /// <summary>
         /// A file beside the executable takes priority over the per-user default location.
