@@ -1013,7 +1013,7 @@ namespace ZalriNix
 
 		/// <summary>
 		/// Walks down one level per call. For example, this folder is "C:\Docs" and path is
-		/// "C:\Docs\A\B". Then sCheck is "C:\Docs\", test is "C:\Docs\A\B\" and newFolder is
+		/// "C:\Docs\A\B". Then sCheck is "C:\Docs\", sPath is "C:\Docs\A\B\" and newFolder is
 		/// "C:\Docs\A". That child is found or created, and the walk repeats from it.
 		/// </summary>
 		private Subfolder DrillSubfolderTree(string path, bool bCreateNewFolders, bool bFindClosest)
@@ -1034,20 +1034,20 @@ namespace ZalriNix
 					if (sCheck.EndsWith(Path.DirectorySeparatorChar.ToString()) == false)
 						sCheck += Path.DirectorySeparatorChar;
 
-					String test = path;
-					if (test.EndsWith(Path.DirectorySeparatorChar.ToString()) == false)
-						test += Path.DirectorySeparatorChar;
+					String sPath = path;
+					if (sPath.EndsWith(Path.DirectorySeparatorChar.ToString()) == false)
+						sPath += Path.DirectorySeparatorChar;
 
 					//see if the relative path starts with the returned path
-					if (test.StartsWith(sCheck, StringComparison.CurrentCultureIgnoreCase))
+					if (sPath.StartsWith(sCheck, StringComparison.CurrentCultureIgnoreCase))
 					{
 						//seek deeper down the tree
 						string newFolder = "";
 
-						if( test.Length > sCheck.Length )
+						if( sPath.Length > sCheck.Length )
 						{
-							newFolder = test;
-							int index = test.IndexOf( Path.DirectorySeparatorChar, sCheck.Length );
+							newFolder = sPath;
+							int index = sPath.IndexOf( Path.DirectorySeparatorChar, sCheck.Length );
 							if( index > 0 )
 								newFolder = newFolder.Remove(index);
 						}
