@@ -276,8 +276,7 @@ namespace ZalriNix
         public static string GetRevisionMarkerWithExtension(string filename)
         {
             string revMarker = "";
-            int start = 0;
-            start = filename.LastIndexOf("{Rev ");
+            int start = filename.LastIndexOf("{Rev ");
             if (start > 0)
             {
                 revMarker = filename.Substring(start);

@@ -246,7 +246,7 @@ namespace ZalriNix
             else
             {
                 ZalriNix.Forms.ProgressDialog pd = new ZalriNix.Forms.ProgressDialog("Reseting options...", "Please wait while we reset the options", new System.ComponentModel.DoWorkEventHandler(ReInheritProperties_Worker), obj, false);
-                DialogResult DR = pd.ShowDialog();
+                pd.ShowDialog();
             }
 
         }

@@ -164,7 +164,6 @@ namespace CyroRen.Utilities
             }
             catch (Exception ex)
             {
-                string x = ex.ToString();
                 if (webUpdate.ShowUpdateWindow)
                     MWResponse.TellError("Could not check for updates", ex.Message);
             }
