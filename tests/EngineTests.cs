@@ -272,6 +272,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Revision_WhoseInfoFileCannotBeSaved_ShowsTheErrorReportAndWatchingGoesOn()
+		{
+			WatchItem watch = s.Watch();
+			string file = s.Write("b.txt", "1");
+			string stored = s.WaitForRevisions(watch, file, 1)[0].RevisionFilename.FullFilename;
+			// A folder in place of the info file makes its save fail.
+			string info = Path.Combine(Path.GetDirectoryName(stored), "b.txt.DocumentInfo");
+			File.Delete(info);
+			Directory.CreateDirectory(info);
+
+			using (DialogAnswerer answerer = new DialogAnswerer(delegate(Form form) { return form is ErrorReportForm; }, "Continue"))
+			{
+				File.WriteAllText(file, "22");
+				Assert.True(Scratch.WaitFor(delegate { return answerer.Answered.Count == 1; }));
+			}
+			s.WaitForRevisions(watch, s.Write("c.txt", "1"), 1);
+		}
+
+		[Fact]
 		public void SingleFileWatch_KeepsMakingRevisionsAfterItsFileIsRenamed()
 		{
 			string file = s.Write("a.txt", "1");

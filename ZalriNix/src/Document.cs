@@ -788,6 +788,7 @@ namespace ZalriNix
 		void TimerCallback_NewRevision(object state)
 		{
 			FileInfo fi;
+			Exception error = null;
 			
 			// Atomic protection since we're messing with the flags that will determine if we need re-enable the timer.		
 			lock(mNewRevisionTimerLock)
@@ -819,8 +820,16 @@ namespace ZalriNix
 						if(IsFileSizeWithinMaxSize(fi))
 						{						
 		                    // If no revision could be created and none exist, remove this document.
-							if(!NewRevision(true) && GetRevisions().Count == 0)
-								DeleteDocument();
+							// Nothing on the timer's thread catches an error, so it is kept for the report below.
+							try
+							{
+								if(!NewRevision(true) && GetRevisions().Count == 0)
+									DeleteDocument();
+							}
+							catch(Exception ex)
+							{
+								error = ex;
+							}
 						}
 						else
             			{
@@ -832,6 +841,16 @@ namespace ZalriNix
 				{
 					TraceMessage.TraceLevel3(mSourceFullFilename,"Revision Ignored because source file was missing.");		            		            					
 				}
+			}
+
+			// Reported as the watch queue reports its errors, once the lock is released.
+			if(error != null)
+			{
+				ErrorReportForm errorReport = new ErrorReportForm(error, "Continue", "");
+				errorReport.ShowDialog();
+				// The form left its message-loop context on this pool thread, where nothing runs what
+				// later work posts to it.
+				SynchronizationContext.SetSynchronizationContext(null);
 			}
 		}
 
